@@ -1,0 +1,10 @@
+namespace ElleLix.Historian.InTouchTagImport.VersionMappers
+{
+	internal interface IVersionFieldMapper
+	{
+		/// <summary>
+		/// Initialize the dictionary FieldMap
+		/// </summary>
+		void InitializeFieldMap(ImportProcessOptions processOptions);
+	}
+}
