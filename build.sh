@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Builds every part into out/ (with the kernel32 stand-in beside the programs), then the tests,
+# and runs the tests under mono. Usage: ./build.sh [--no-tests]
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p out
+gcc -shared -fPIC -O2 -Wall -o out/libkernel32.so stubs/kernel32/kernel32.c
+dotnet build ElleLix.slnx -nologo -v quiet
+[ "${1:-}" = "--no-tests" ] && exit 0
+dotnet build tests/Tests.csproj -nologo -v quiet
+runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)
+MONO_IOMAP=all PATH="$PWD/stubs:$PATH" mono "$runner/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow -parallel none
