@@ -16,7 +16,7 @@ namespace Historian.CBE
             {
                 using (var store = new X509Store(StoreName.My, location))
                 {
-                    store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+                    store.Open(OpenFlags.ReadOnly);
                     var found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
                     if (found.Count > 0)
                     {
