@@ -28,8 +28,10 @@ namespace System.Management
         /// <summary>Reads the object named by the path, "Class.Key='value'" or "Class".</summary>
         public void Get()
         {
-            var className = this.path.Split('.')[0];
-            this.properties = ManagementClass.Instances(className).FirstOrDefault()
+            var parts = this.path.Split(new[] { '.' }, 2);
+            var key = parts.Length > 1 ? parts[1].Split(new[] { '=' }, 2) : null;
+            this.properties = ManagementClass.Instances(parts[0])
+                .FirstOrDefault(p => key == null || string.Equals(p[key[0]]?.ToString(), key[1].Trim('\'', '"'), StringComparison.OrdinalIgnoreCase))
                 ?? throw new InvalidOperationException("Not found: " + this.path);
         }
 
@@ -84,7 +86,9 @@ namespace System.Management
             switch (className)
             {
                 case "Win32_ComputerSystem":
+                    // Linux names an unset (NIS) domain "(none)".
                     var domain = IPGlobalProperties.GetIPGlobalProperties().DomainName;
+                    domain = domain == "(none)" ? null : domain;
                     yield return new Dictionary<string, object>
                     {
                         ["Name"] = Environment.MachineName,
@@ -117,14 +121,14 @@ namespace System.Management
                             ["Name"] = Field(cpu, "model name"),
                             ["ProcessorId"] = string.Join("-", Field(cpu, "cpu family"), Field(cpu, "model"), Field(cpu, "stepping")),
                             ["UniqueId"] = Field(cpu, "physical id"),
-                            ["MaxClockSpeed"] = Field(cpu, "cpu MHz")?.Split('.')[0],
+                            ["MaxClockSpeed"] = MaxClockSpeed(Field(cpu, "processor")),
                         };
                     }
 
                     break;
                 case "Win32_DiskDrive":
                     var blocks = Directory.Exists("/sys/block") ? Directory.GetDirectories("/sys/block") : new string[0];
-                    foreach (var disk in blocks.Where(d => File.Exists(Path.Combine(d, "device", "model"))))
+                    foreach (var disk in blocks.Where(d => Directory.Exists(Path.Combine(d, "device"))).OrderBy(d => d, StringComparer.Ordinal))
                     {
                         yield return new Dictionary<string, object>
                         {
@@ -137,6 +141,14 @@ namespace System.Management
 
                     break;
             }
+        }
+
+        /// <summary>The processor's highest clock in MHz from cpufreq (kHz there); the current "cpu MHz"
+        /// of /proc/cpuinfo changes from one reading to the next.</summary>
+        private static object MaxClockSpeed(string processor)
+        {
+            var khz = Read($"/sys/devices/system/cpu/cpu{processor}/cpufreq/cpuinfo_max_freq");
+            return khz == null ? null : (object)(uint)(long.Parse(khz) / 1000);
         }
 
         private static string Dmi(string name) => Read(Path.Combine("/sys/class/dmi/id", name));
