@@ -1,9 +1,11 @@
 /* Stand-in for the Windows kernel32 library: GetPrivateProfileString only, which reads a value of
- * an INI file ([section] lines, then key=value lines; names compared without case). Mono passes
+ * an INI file ([section] lines, then key=value lines; names compared without case; UTF-8 or, with its
+ * byte order mark, UTF-16LE; a value in matching quotes is given without them). Mono passes
  * the strings as UTF-16 (CharSet.Unicode); the file name's backslashes are taken as slashes.
  * Built by gcc into libkernel32.so beside the programs (see build.sh). */
 #include <stdint.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <ctype.h>
@@ -48,35 +50,65 @@ static char *trim(char *s)
     return s;
 }
 
+/* The whole file as UTF-8 text: a file that starts with the UTF-16LE byte order mark (as the
+ * programs' own win.ini is written) is converted, any other is taken as it is. NULL when unreadable. */
+static char *readText(const char *path)
+{
+    FILE *file = fopen(path, "rb");
+    char *text = NULL;
+    long length;
+    if (!file) return NULL;
+    if (fseek(file, 0, SEEK_END) == 0 && (length = ftell(file)) >= 0 && fseek(file, 0, SEEK_SET) == 0
+        && (text = malloc((size_t)length * 2 + 2)) != NULL) {
+        size_t got = fread(text, 1, (size_t)length, file);
+        text[got] = text[got + 1] = 0;
+        if (got >= 2 && (unsigned char)text[0] == 0xFF && (unsigned char)text[1] == 0xFE) {
+            size_t i, n = (got - 2) / 2;
+            wchar16 *wide = malloc((n + 1) * sizeof(wchar16));
+            for (i = 0; wide && i < n; i++)
+                wide[i] = (wchar16)((unsigned char)text[2 + 2 * i] | (unsigned char)text[3 + 2 * i] << 8);
+            if (wide) { wide[n] = 0; narrow(wide, text, (size_t)length * 2 + 2); }
+            free(wide);
+        }
+    }
+    fclose(file);
+    return text;
+}
+
 int GetPrivateProfileString(const wchar16 *section, const wchar16 *key, const wchar16 *def,
                             wchar16 *value, int size, const wchar16 *fileName)
 {
-    char wantSection[1024], wantKey[1024], path[4096], line[4096], found[4096];
+    char wantSection[1024], wantKey[1024], path[4096], found[4096];
     int inSection = 0, hit = 0;
-    FILE *file;
-    char *p;
+    char *text, *line, *next, *p;
 
     narrow(section, wantSection, sizeof wantSection);
     narrow(key, wantKey, sizeof wantKey);
     narrow(fileName, path, sizeof path);
     for (p = path; *p; p++) if (*p == '\\') *p = '/';
 
-    file = fopen(path, "r");
-    while (file && !hit && fgets(line, sizeof line, file)) {
-        char *text = trim(line);
-        if (*text == '[') {
-            char *close = strchr(text, ']');
+    text = readText(path);
+    for (line = text; line && !hit; line = next) {
+        next = strchr(line, '\n');
+        if (next) *next++ = 0;
+        line = trim(line);
+        if (*line == '[') {
+            char *close = strchr(line, ']');
             if (close) *close = 0;
-            inSection = strcasecmp(trim(text + 1), wantSection) == 0;
-        } else if (inSection && (p = strchr(text, '=')) != NULL) {
+            inSection = strcasecmp(trim(line + 1), wantSection) == 0;
+        } else if (inSection && (p = strchr(line, '=')) != NULL) {
             *p = 0;
-            if (strcasecmp(trim(text), wantKey) == 0) {
-                snprintf(found, sizeof found, "%s", trim(p + 1));
+            if (strcasecmp(trim(line), wantKey) == 0) {
+                char *v = trim(p + 1);
+                size_t n = strlen(v);
+                /* A value in matching single or double quotes is given without them. */
+                if (n >= 2 && (v[0] == '"' || v[0] == '\'') && v[n - 1] == v[0]) { v[n - 1] = 0; v++; }
+                snprintf(found, sizeof found, "%s", v);
                 hit = 1;
             }
         }
     }
-    if (file) fclose(file);
+    free(text);
     if (hit) return widen(found, value, size);
     narrow(def, found, sizeof found);
     return widen(found, value, size);
