@@ -4,6 +4,7 @@ namespace Tests.Part009
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Xml.Linq;
     using Hosting.Common.ConfigurationHelper;
     using Hosting.Common.Model;
@@ -14,8 +15,10 @@ namespace Tests.Part009
     {
         private const string Setup = @"SOFTWARE\ElleLix\HistorianPublisher\Setup";
 
-        [Fact]
-        public void MovesPublisherToHostingSettingsAddsProxyAndFillsTypeAndSource()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MovesPublisherToHostingSettingsAddsProxyAndFillsTypeAndSource(bool startupFileExists)
         {
             var folder = TestSupport.NewFolder();
             var id = Guid.NewGuid().ToString("N");
@@ -24,15 +27,21 @@ namespace Tests.Part009
             var other = "other_" + id;
             File.WriteAllText(idas, "<idasConfiguration details=\"Server=hist\"><tags /></idasConfiguration>");
             Directory.CreateDirectory(Path.Combine(folder, "Galleto"));
-            File.WriteAllText(Path.Combine(folder, "Galleto", "win.ini"), "[History]\r\nApplicationDirectory=no\r\n[InTouch]\r\nApplicationDirectory = C:\\InTouch\\App " + id + "\r\n");
+            File.WriteAllText(Path.Combine(folder, "Galleto", "win.ini"), "[History]\r\nApplicationDirectory=no\r\n[InTouch]\r\nApplicationDirectory = C:\\InTouch\\App " + id + "\r\n", Encoding.Unicode);
 
             var startupFile = aahClientConfig.CAppManager.GetStartupConfigFilePath();
             var startupBefore = File.Exists(startupFile) ? File.ReadAllText(startupFile) : null;
             Directory.CreateDirectory(Path.GetDirectoryName(startupFile));
-            new XDocument(new XElement(
+            File.Delete(startupFile);
+            var nodes = new XDocument(new XElement(
                 "Nodes",
                 new XElement("AppNode", new XAttribute("Path", @"C:\Program Files\ElleLix\HistorianPublisher\aahIDAS.exe"), new XAttribute("Argument", "-uef " + idas), new XAttribute("PipeName", idas)),
-                new XElement("AppNode", new XAttribute("Path", @"C:\Program Files\ElleLix\Other\other.exe"), new XAttribute("Argument", "-x"), new XAttribute("PipeName", other)))).Save(startupFile);
+                new XElement("AppNode", new XAttribute("Path", @"C:\Program Files\ElleLix\Other\other.exe"), new XAttribute("Argument", "-x"), new XAttribute("PipeName", other))));
+            if (startupFileExists)
+            {
+                nodes.Save(startupFile);
+            }
+
             var hostingExisted = File.Exists(ConfigurationHelper.ConfigurationFilePath);
             ConfigurationHelper.MergeConfiguration(new ApplicationConfig { Path = @"C:\x\aahAlarmPublisher.exe", Arguments = "-uef " + alarm, PipeName = alarm }, true);
             var proxyBefore = SetProxy("proxy-" + id + ":8080");
@@ -42,13 +51,20 @@ namespace Tests.Part009
 
                 Assert.True(run.ExitCode == 0, run.Output);
                 var hosting = ConfigurationHelper.ApplicationConfig.Applications;
+                var filled = Assert.Single(hosting, a => a.PipeName == alarm);
+                Assert.Equal(("InTouch Application", @"C:\InTouch\App " + id), (filled.ApplicationType, filled.PublishedFrom));
+                if (!startupFileExists)
+                {
+                    Assert.DoesNotContain(hosting, a => a.PipeName == idas);
+                    Assert.False(File.Exists(startupFile));
+                    return;
+                }
+
                 var moved = Assert.Single(hosting, a => a.PipeName == idas);
                 Assert.Equal(@"C:\Program Files\ElleLix\InSightPublisher\aahIDAS.exe", moved.Path);
                 Assert.Equal("-uef " + idas, moved.Arguments);
                 Assert.Equal("InTouch Application", moved.ApplicationType);
                 Assert.Equal(@"C:\InTouch\App " + id, moved.PublishedFrom);
-                var filled = Assert.Single(hosting, a => a.PipeName == alarm);
-                Assert.Equal(("InTouch Application", @"C:\InTouch\App " + id), (filled.ApplicationType, filled.PublishedFrom));
                 Assert.DoesNotContain(hosting, a => a.PipeName == other);
 
                 var pipes = XDocument.Load(startupFile).Root.Elements("AppNode").Select(n => (string)n.Attribute("PipeName"));
