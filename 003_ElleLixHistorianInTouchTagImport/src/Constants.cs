@@ -63,6 +63,67 @@ namespace ElleLix.Historian.InTouchTagImport
         }
 
         /// <summary>
+        /// Tag types of the IDAS configuration (tagType attribute).
+        /// </summary>
+        internal enum TagType
+        {
+            Analog = 1,
+            Discrete = 2,
+            String = 3
+        }
+
+        /// <summary>
+        /// Interpolation of a tag's values, as InterpolationType numbers them.
+        /// </summary>
+        internal enum Interpolation
+        {
+            ZeroOrderHold = 0,
+            Linear = 1
+        }
+
+        /// <summary>
+        /// Interpolation of analog tags when they set none.
+        /// </summary>
+        internal enum DefaultInterpolationType
+        {
+            InterpolationType_Continuous = 1
+        }
+
+        /// <summary>
+        /// Raw value types of analog tags.
+        /// </summary>
+        internal enum RawType
+        {
+            Floating = 1,
+            Integer = 2
+        }
+
+        /// <summary>
+        /// Integer sizes of analog tags in bits.
+        /// </summary>
+        internal enum IntSize
+        {
+            Bit = 1,
+            ThirtyTwoBits = 32
+        }
+
+        /// <summary>
+        /// Scaling of analog tags: 0 none, 1 raw to engineering units.
+        /// </summary>
+        internal enum ScaleCapabilities
+        {
+            NoScaling = 0
+        }
+
+        /// <summary>
+        /// Storage rates with a meaning of their own.
+        /// </summary>
+        internal enum SfRATE
+        {
+            ON_CHANGE = 0
+        }
+
+        /// <summary>
         /// Gets all the predefined storage rates in seconds.
         /// </summary>
         internal static uint[] StorageRates

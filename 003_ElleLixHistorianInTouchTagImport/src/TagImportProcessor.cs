@@ -22,6 +22,7 @@ namespace ElleLix.Historian.InTouchTagImport
     using ElleLix.Historian.InTouchTagImport.VersionMappers;
 
     using Hosting.Common;
+    using Hosting.Common.ConfigurationHelper;
     using Hosting.Common.Model;
 
     public class TagImportProcessor
@@ -373,7 +374,7 @@ namespace ElleLix.Historian.InTouchTagImport
 
             // MaxEU and MaxRaw fix for tags used by $Services.
             if (tagConfiguration.Name.StartsWith("$", StringComparison.CurrentCulture)
-                && tagConfiguration.MaxEU == 0d && tagConfiguration.TagType == (int)TagType.Discrete)
+                && tagConfiguration.MaxEU == 0d && tagConfiguration.TagType == (int)Constants.TagType.Discrete)
             {
                 // Discrete "$" tags with MaxEU 0 get 1000 for both MaxEU and MaxRaw.
                 tagConfiguration.MaxEU = tagConfiguration.MaxRaw = 1000d;
@@ -396,7 +397,7 @@ namespace ElleLix.Historian.InTouchTagImport
 
         private static TagConfigurationInfo UpdateTagSpecificDetails(TagConfigurationInfo tagConfiguration)
         {
-            if (tagConfiguration.TagType != (int)TagType.String)
+            if (tagConfiguration.TagType != (int)Constants.TagType.String)
             {
                 tagConfiguration.WideString = false;
             }
@@ -410,7 +411,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 tagConfiguration.TimeDeadband = 0;
             }
 
-            if (tagConfiguration.TagType == (int)TagType.Discrete
+            if (tagConfiguration.TagType == (int)Constants.TagType.Discrete
                 && tagConfiguration.StorageRate == 0)
             {
                 // A discrete tag with a storage rate of 0 gets 10000.
@@ -419,7 +420,7 @@ namespace ElleLix.Historian.InTouchTagImport
 
             // Only discrete Delta tags whose deadband is neither Auto nor MinDelta keep their
             // deadband settings. All other tags end up with TimeValue and a rate deadband of 0.
-            if (!(tagConfiguration.TagType == (int)TagType.Discrete
+            if (!(tagConfiguration.TagType == (int)Constants.TagType.Discrete
                   && tagConfiguration.StorageType == (int)StorageType.Delta
                   && tagConfiguration.Deadband != (int)DeadbandType.Auto
                   && tagConfiguration.Deadband != (int)DeadbandType.MinDelta))

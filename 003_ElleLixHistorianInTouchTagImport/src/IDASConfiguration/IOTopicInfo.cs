@@ -10,6 +10,8 @@ namespace ElleLix.Historian.InTouchTagImport.IDASConfiguration
 		TimeValue = 1,
 		SwingingDoor = 2,
 		InTouchDeadband = 3,
+		Auto = 4,
+		MinDelta = 5,
 	}
 
 	/// <summary>

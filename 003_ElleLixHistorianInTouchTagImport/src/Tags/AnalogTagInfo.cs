@@ -318,9 +318,9 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
             // The base fill runs first, so the type, unit and interpolation set here override
             // whatever it wrote.
             base.FillTagConfigurationInfo();
-            this.ConfigurationInfo.TagType = ElleLix.Historian.InTouchTagImport.IDASConfiguration.TagType.Analog;
+            this.ConfigurationInfo.TagType = (short)Constants.TagType.Analog;
             this.ConfigurationInfo.EngineeringUnit = this.eguField;
-            this.ConfigurationInfo.Interpolation = (ElleLix.Historian.InTouchTagImport.IDASConfiguration.AnalogInterpolationType)Constants.DefaultInterpolationType.InterpolationType_Continuous;
+            this.ConfigurationInfo.Interpolation = (short)Constants.DefaultInterpolationType.InterpolationType_Continuous;
         }
     }
 }

@@ -49,7 +49,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
         {
             base.FillTagConfigurationInfo();
             // Set after the base fill so that the discrete type wins.
-            this.ConfigurationInfo.TagType = IDASConfiguration.TagType.Discrete;
+            this.ConfigurationInfo.TagType = (short)Constants.TagType.Discrete;
         }
     }
 }

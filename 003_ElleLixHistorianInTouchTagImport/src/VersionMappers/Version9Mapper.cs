@@ -271,7 +271,7 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             processOptions.InTouchFieldMap.Add( "DiscreteDDETagInfo-Source", new FieldMap { Name = "DiscreteDDETagInfo-Source", StartIndex = 352, Length = 4, Type = TypeCode.Int32 } );
 
             //DiscreteDDETagInfo-ItemName 255byte char16_t :InTouchTagImport.CSpecific#CDiscreteDDETagInfo     :
-            processOptions.InTouchFieldMap.Add( "DiscreteDDETagInfo-ItemName", new FieldMap { Name = "DiscreteDDETagInfo-ItemName", StartIndex = 356, Length = 255, Type = TypeCode.Int32 } );
+            processOptions.InTouchFieldMap.Add( "DiscreteDDETagInfo-ItemName", new FieldMap { Name = "DiscreteDDETagInfo-ItemName", StartIndex = 356, Length = 255, Type = TypeCode.String } );
 
             //DiscreteDDETagInfo-InputConversion 4byte integer :InTouchTagImport.CSpecific#CDiscreteDDETagInfo     :
             processOptions.InTouchFieldMap.Add( "DiscreteDDETagInfo-InputConversion", new FieldMap { Name = "DiscreteDDETagInfo-InputConversion", StartIndex = 612, Length = 4, Type = TypeCode.Int32 } );
