@@ -5,6 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p out
 gcc -shared -fPIC -O2 -Wall -o out/libkernel32.so stubs/kernel32/kernel32.c
+mcs -out:aahAlarmPublisher.exe stubs/aahAlarmPublisher/aahAlarmPublisher.cs
 dotnet build ElleLix.slnx -nologo -v quiet
 [ "${1:-}" = "--no-tests" ] && exit 0
 dotnet build tests/Tests.csproj -nologo -v quiet
