@@ -128,7 +128,7 @@ namespace Melnovo.Diagnostics
         {
             try
             {
-                using (StreamReader r = new StreamReader("C:\\ProgramData\\ElleLix\\Historian\\DMZ\\Configuration\\Config.json"))
+                using (StreamReader r = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ElleLix\\Historian\\DMZ\\Configuration\\Config.json"))
                 {
 
                     var json = r.ReadToEnd();

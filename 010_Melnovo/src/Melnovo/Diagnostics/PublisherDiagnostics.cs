@@ -260,7 +260,11 @@ namespace Melnovo.Diagnostics
                     {
                         ListItem.Add("IPAddress:" + ip.Address.ToString());
                         ListItem.Add("Subnet Mask:" + ip.IPv4Mask.ToString());
-                        ListItem.Add("Source:" + ip.PrefixOrigin.ToString());
+                        // Mono on Linux does not tell where an address came from: PrefixOrigin throws.
+                        string source;
+                        try { source = ip.PrefixOrigin.ToString(); }
+                        catch (NotImplementedException) { source = "Not available"; }
+                        ListItem.Add("Source:" + source);
                     }
                 }
 

@@ -176,9 +176,11 @@ namespace Melnovo.Diagnostics
 
                 try
                 {
-                    var configNetSection = config.GetSection("system.net");
+                    // system.net is a section group, which GetSection does not give: read its
+                    // defaultProxy section, which is there (empty) even when the file has none.
+                    var configNetSection = config.GetSection("system.net/defaultProxy");
 
-                    if (configNetSection != null)
+                    if (configNetSection != null && configNetSection.ElementInformation.IsPresent)
                     {
                         var sectionXml = configNetSection.SectionInformation.GetRawXml();
 
