@@ -260,10 +260,17 @@ namespace Melnovo.Diagnostics
                     {
                         ListItem.Add("IPAddress:" + ip.Address.ToString());
                         ListItem.Add("Subnet Mask:" + ip.IPv4Mask.ToString());
-                        // Mono on Linux does not tell where an address came from: PrefixOrigin throws.
                         string source;
-                        try { source = ip.PrefixOrigin.ToString(); }
-                        catch (NotImplementedException) { source = "Not available"; }
+                        try
+                        {
+                            source = ip.PrefixOrigin.ToString();
+                        }
+                        catch (NotImplementedException)
+                        {
+                            // Mono on Linux does not tell where an address came from.
+                            source = "Not available";
+                        }
+
                         ListItem.Add("Source:" + source);
                     }
                 }
