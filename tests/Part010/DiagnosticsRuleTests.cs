@@ -14,6 +14,7 @@ namespace Tests.Part010
     public sealed class LibraryLog : IDisposable
     {
         private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElleLix", "InsightPublisherDiagnostics");
+        private readonly bool existed = Directory.Exists(Folder);
         private readonly string[] before = Directory.Exists(Folder) ? Directory.GetFiles(Folder) : new string[0];
 
         public LibraryLog()
@@ -24,7 +25,14 @@ namespace Tests.Part010
         public void Dispose()
         {
             Logger.closelog();
-            Directory.GetFiles(Folder).Except(this.before).ToList().ForEach(File.Delete);
+            if (Directory.Exists(Folder))
+            {
+                Directory.GetFiles(Folder).Except(this.before).ToList().ForEach(File.Delete);
+                if (!this.existed && !Directory.EnumerateFileSystemEntries(Folder).Any())
+                {
+                    Directory.Delete(Folder);
+                }
+            }
         }
     }
 
