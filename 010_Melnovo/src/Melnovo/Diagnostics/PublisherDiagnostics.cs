@@ -260,7 +260,18 @@ namespace Melnovo.Diagnostics
                     {
                         ListItem.Add("IPAddress:" + ip.Address.ToString());
                         ListItem.Add("Subnet Mask:" + ip.IPv4Mask.ToString());
-                        ListItem.Add("Source:" + ip.PrefixOrigin.ToString());
+                        string source;
+                        try
+                        {
+                            source = ip.PrefixOrigin.ToString();
+                        }
+                        catch (NotImplementedException)
+                        {
+                            // Mono on Linux does not tell where an address came from.
+                            source = "Not available";
+                        }
+
+                        ListItem.Add("Source:" + source);
                     }
                 }
 
