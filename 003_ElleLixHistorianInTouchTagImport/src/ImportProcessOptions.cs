@@ -13,6 +13,10 @@ namespace ElleLix.Historian.InTouchTagImport
     /// </summary>
     public class ImportProcessOptions
     {
+        /// <summary>The IDAS configurations folder, which the publisher and its diagnostics read.</summary>
+        private static readonly string ConfigurationsFolder = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElleLix", "Historian", "IDAS", "Configurations");
+
         /// <summary>
         /// Where the tags come from: the InTouch application folder (None), an XML or spreadsheet
         /// file (-F) or the InTouch history settings file (-DHIST).
@@ -69,13 +73,11 @@ namespace ElleLix.Historian.InTouchTagImport
         public bool CustomOutputFile { get; set; }
 
         /// <summary>Gets or sets the output folder, the IDAS configurations folder by default.</summary>
-        public string OutputFolder { get; set; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElleLix", "Historian", "IDAS", "Configurations");
+        public string OutputFolder { get; set; } = ConfigurationsFolder;
 
         public string OutputFileName { get; set; } = string.Format(CultureInfo.InvariantCulture, "idatacfg_{0}.xml", GetCurrentUserID);
 
-        public string AlarmPublisherOutputFolder { get; set; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElleLix", "Historian", "IDAS", "Configurations");
+        public string AlarmPublisherOutputFolder { get; set; } = ConfigurationsFolder;
 
         public string AlarmPublisherConfigurationFileName { get; set; } = string.Format(CultureInfo.InvariantCulture, "alarmcfg_{0}.xml", GetCurrentUserID);
 

@@ -1,28 +1,15 @@
 namespace ElleLix.Historian.CloudConfigurator.Commands
 {
     using System;
-    using System.Windows.Input;
 
     /// <summary>
     /// A command that runs the given action; it can always execute.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : DelegateCommand<object>
     {
-        private readonly Action<object> execute;
-
         public RelayCommand(Action<object> execute)
+            : base(execute)
         {
-            this.execute = execute;
         }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => this.execute(parameter);
     }
 }
