@@ -7,6 +7,7 @@ namespace ElleLix.Historian.CloudConfigurator
     using System.Windows.Controls;
     using System.Windows.Input;
     using ElleLix.Historian.CloudConfigurator.Models;
+    using ElleLix.Historian.CloudConfigurator.Properties;
     using ElleLix.Historian.CloudConfigurator.Services;
     using ElleLix.Historian.CloudConfigurator.ViewModels;
     using HtmlAgilityPack;
@@ -70,7 +71,16 @@ namespace ElleLix.Historian.CloudConfigurator
                 window.Content = error == null ? (object)browser : ErrorPage(error);
             });
 
-            browser.Navigate(ConfigurationManager.AppSettings["DataSourceRegistrationUrl"]);
+            // The registration page is loaded only when it can be reached.
+            if (DiagnosticsService.CanAccessGalletoOnline())
+            {
+                browser.Navigate(ConfigurationManager.AppSettings["DataSourceRegistrationUrl"]);
+            }
+            else
+            {
+                window.Content = ErrorPage(new PublisherError { ErrorTitle = Resource.ApplicationRegistrationErrorTitle, ErrorMessage = Resource.RegistrationPageNotReachable });
+            }
+
             app.Run(window);
         }
 
