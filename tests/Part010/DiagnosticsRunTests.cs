@@ -15,10 +15,13 @@ namespace Tests.Part010
         private static readonly string ProgramData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void RunReportsEveryStepOnConsoleAndLog(bool withProxy)
+        [InlineData(1)]
+        [InlineData(0)]
+        [InlineData(null)]
+        public void RunReportsEveryStepOnConsoleAndLog(int? proxyEnable)
         {
+            // null: the user has no 'Internet Options' key at all, so the user proxy is empty.
+            var withProxy = proxyEnable == 1;
             var folder = TestSupport.NewFolder();
             var logFolder = Path.Combine(ProgramData, "ElleLix", "InsightPublisherDiagnostics");
             var idasFolder = Path.Combine(ProgramData, "ElleLix", "Historian", "IDAS", "Configurations");
@@ -48,19 +51,23 @@ namespace Tests.Part010
 
             var blob = new byte[] { 0x18, 0, 0, 0, 1, 0, 0, 0, 3, 0, 0, 0, 14, 0, 0, 0 }.Concat(Encoding.ASCII.GetBytes("127.0.0.1:3128")).Concat(new byte[4]).ToArray();
             using (var proxy = new LoopbackServer("403 Forbidden"))
-            using (new RegistrySeed()
+            using (var seed = new RegistrySeed()
                 .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "Test Server 2019")
                 .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ReleaseId", "1809")
                 .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", "17763")
                 .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\.NetFramework\v4.0.30319", "SchUseStrongCrypto", 1, RegistryValueKind.DWord)
                 .Set(Registry.LocalMachine, @"SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319", "SchUseStrongCrypto", 1, RegistryValueKind.DWord)
-                .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable", withProxy ? 1 : 0, RegistryValueKind.DWord)
-                .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer", "127.0.0.1:" + proxy.Port)
                 .Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Connections", "WinHttpSettings", blob, RegistryValueKind.Binary)
                 .Set(Registry.LocalMachine, @"SOFTWARE\Wow6432Node\ElleLix\Historian\Setup", "InstallPath", historian)
                 .Set(Registry.LocalMachine, @"SOFTWARE\ElleLix\HistorianPublisher\Setup", "LaunchTarget", Path.Combine(publisher, "aahPublisher.exe"))
                 .Set(Registry.LocalMachine, @"SOFTWARE\ElleLix\SecureLink\Setup", "LaunchTarget", Path.Combine(dmz, "SecureLink.exe")))
             {
+                if (proxyEnable != null)
+                {
+                    seed.Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable", proxyEnable, RegistryValueKind.DWord)
+                        .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer", "127.0.0.1:" + proxy.Port);
+                }
+
                 try
                 {
                     var http = withProxy ? "http://127.0.0.1:" + proxy.Port : string.Empty;
@@ -72,7 +79,7 @@ namespace Tests.Part010
                     Assert.Contains("OS Architecture: Test Server 2019 (", output);
                     Assert.Contains("Release ID-1809 BuildNo-(17763)", output);
                     Assert.Contains(".NET Require Strong Cryptography:  Yes (default to TLS 1.2) 32-bit and 64-bit", output);
-                    Assert.Contains("The user's 'Internet Options' proxy is : " + (withProxy ? "http://127.0.0.1:" + proxy.Port : "Not specified"), output);
+                    Assert.Contains("The user's 'Internet Options' proxy is :" + (withProxy ? " http://127.0.0.1:" + proxy.Port : proxyEnable == 0 ? " Not specified" : Environment.NewLine), output);
                     Assert.Contains("The system WinHTTP proxy is : http://127.0.0.1:3128", output);
                     var lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
                     Assert.Contains("Interface: lo", lines);

@@ -84,7 +84,7 @@ namespace Melnovo.Diagnostics
             try
             {
                 // A missing ProxyEnable value throws here and returns an empty string, not "Not
-                // specified". The caller compares this result against the system proxy text.
+                // specified"; the caller treats both as no proxy.
                 if (Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings").GetValue("ProxyEnable").ToString() != "0")
                 {
                     var value = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings").GetValue("ProxyServer");

@@ -185,7 +185,7 @@ namespace Melnovo.Diagnostics
 
                 // The non-short-circuit & evaluates both sides, which is harmless here because
                 // both are plain comparisons.
-                if (httpProxy == "" & HTTP != "Not specified")
+                if (httpProxy == "" & HTTP != "Not specified" & HTTP != "")
                 {
                     httpProxy = HTTP;
 
