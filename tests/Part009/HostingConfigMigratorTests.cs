@@ -25,6 +25,7 @@ namespace Tests.Part009
             var idas = Path.Combine(folder, "idatacfg_" + id + ".xml");
             var alarm = Path.Combine(folder, "alarmcfg_" + id + ".xml");
             var other = "other_" + id;
+            var book = Path.Combine(folder, "book_" + ElleLix.Historian.InTouchTagImport.ImportProcessOptions.GetCurrentUserID + ".xml");
             File.WriteAllText(idas, "<idasConfiguration details=\"Server=hist\"><tags /></idasConfiguration>");
             Directory.CreateDirectory(Path.Combine(folder, "Galleto"));
             File.WriteAllText(Path.Combine(folder, "Galleto", "win.ini"), "[History]\r\nApplicationDirectory=no\r\n[InTouch]\r\nApplicationDirectory = C:\\InTouch\\App " + id + "\r\n", Encoding.Unicode);
@@ -43,6 +44,7 @@ namespace Tests.Part009
             }
 
             var hostingExisted = File.Exists(ConfigurationHelper.ConfigurationFilePath);
+            ConfigurationHelper.MergeConfiguration(new ApplicationConfig { Path = @"C:\x\aahIDAS.exe", Arguments = "-uef " + book, PipeName = book }, true);
             ConfigurationHelper.MergeConfiguration(new ApplicationConfig { Path = @"C:\x\aahAlarmPublisher.exe", Arguments = "-uef " + alarm, PipeName = alarm }, true);
             var proxyBefore = SetProxy("proxy-" + id + ":8080");
             try
@@ -53,6 +55,8 @@ namespace Tests.Part009
                 var hosting = ConfigurationHelper.ApplicationConfig.Applications;
                 var filled = Assert.Single(hosting, a => a.PipeName == alarm);
                 Assert.Equal(("InTouch Application", @"C:\InTouch\App " + id), (filled.ApplicationType, filled.PublishedFrom));
+                var spreadsheet = Assert.Single(hosting, a => a.PipeName == book);
+                Assert.Equal(("Excel", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "book.xlsx")), (spreadsheet.ApplicationType, spreadsheet.PublishedFrom));
                 if (!startupFileExists)
                 {
                     Assert.DoesNotContain(hosting, a => a.PipeName == idas);
@@ -76,7 +80,7 @@ namespace Tests.Part009
             {
                 SetProxy(proxyBefore);
                 ConfigurationHelper.WriteConfiguration(new StartupConfig(ConfigurationHelper.ApplicationConfig.Applications
-                    .Where(a => a.PipeName != idas && a.PipeName != alarm).ToList().AsReadOnly()));
+                    .Where(a => a.PipeName != idas && a.PipeName != alarm && a.PipeName != book).ToList().AsReadOnly()));
                 if (!hostingExisted && ConfigurationHelper.ApplicationConfig.Applications.Count == 0)
                 {
                     File.Delete(ConfigurationHelper.ConfigurationFilePath);

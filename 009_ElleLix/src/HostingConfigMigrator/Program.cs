@@ -155,7 +155,17 @@ namespace HostingConfigMigrator
             else
             {
                 var windowsIdentity = WindowsIdentity.GetCurrent();
-                string sid = windowsIdentity.User != null ? windowsIdentity.User.ToString() : string.Empty;
+                string sid;
+                try
+                {
+                    sid = windowsIdentity.User != null ? windowsIdentity.User.ToString() : string.Empty;
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono has no SID; part 003 names the files with the user's numeric id instead.
+                    sid = windowsIdentity.Token.ToInt64().ToString(CultureInfo.InvariantCulture);
+                }
+
                 // The user's SID and the one character before it are cut out, but only when the
                 // SID is not at the start. For example, "book_S-1-5-21-7" becomes "book". An empty
                 // SID has index 0, so the name is left unchanged.
