@@ -9,5 +9,7 @@ mcs -out:aahAlarmPublisher.exe stubs/aahAlarmPublisher/aahAlarmPublisher.cs
 dotnet build ElleLix.slnx -nologo -v quiet
 [ "${1:-}" = "--no-tests" ] && exit 0
 dotnet build tests/Tests.csproj -nologo -v quiet
+# -noappdomain: the tests run in the runner's own domain, since Mono at times hangs for ever unloading
+# a test domain whose timers are still running.
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)
-MONO_IOMAP=all PATH="$PWD/stubs:$PATH" mono "$runner/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow -parallel none
+MONO_IOMAP=all PATH="$PWD/stubs:$PATH" mono "$runner/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow -noappdomain -parallel none

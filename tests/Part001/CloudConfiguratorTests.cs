@@ -174,7 +174,7 @@ namespace Tests.Part001
 
         private static T InDomain<T>(string configFile, Func<Runner, T> use)
         {
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile };
+            var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(Runner).Assembly.Location), ConfigurationFile = configFile };
             var domain = AppDomain.CreateDomain("Part001-" + Guid.NewGuid(), null, setup);
             try
             {
