@@ -49,10 +49,8 @@ namespace ElleLix.Historian.InTouchTagImport
             {
                 // Read values from [History] section of InTouch HistorianIni file.
                 var sb = new StringBuilder(255);
-                GetPrivateProfileString("History", "bStorageLoggingEnabled", string.Empty, sb, 255, iniFileName);
-                // A missing key reads back as an empty string, and Convert.ToInt32 throws on it.
-                // The catch below then only logs a warning, and alarmcfg.xml is neither written
-                // nor deleted.
+                // A missing key reads back as "0", so the flag is off and alarmcfg.xml is deleted.
+                GetPrivateProfileString("History", "bStorageLoggingEnabled", "0", sb, 255, iniFileName);
                 isHistoricalLogging = Convert.ToInt32(sb.ToString()) != 0;
                 sb.Clear();
 
@@ -60,7 +58,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 // enabled. The second flag is read only if the first is set.
                 if (isHistoricalLogging)
                 {
-                    GetPrivateProfileString("History", "bLogAlarmsEnabled", string.Empty, sb, 255, iniFileName);
+                    GetPrivateProfileString("History", "bLogAlarmsEnabled", "0", sb, 255, iniFileName);
                     isHistoricalLogging = Convert.ToInt32(sb.ToString()) != 0;
                     sb.Clear();
                 }
@@ -452,6 +450,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 var topics = io.Topics.ToList();
                 if (topics.RemoveAll(t => t.Tag == null || t.Tag.Count == 0) > 0)
                 {
+                    io.Topics.Clear();
                     topics.ForEach(io.Topics.Add);
                 }
             }

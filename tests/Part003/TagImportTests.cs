@@ -58,6 +58,8 @@ namespace Tests
             var winIni = Path.Combine(this.folder, "home", "Galleto", "win.ini");
             Directory.CreateDirectory(Path.GetDirectoryName(winIni));
             File.WriteAllText(winIni, "[InTouch]\nApplicationDirectory=" + app + "\n");
+            // An access name with no tags, beside others that have tags, and a server with no tagged topic at all.
+            File.AppendAllText(Path.Combine(app, "dde.cfg"), "3,PLC3,,DASSIDirect,Idle,2\n4,PLC4,,OtherApp,Spare,2\n");
 
             var (code, output) = TestSupport.Run(Exe, $"-O \"{this.folder}/out\"", this.Env);
 
@@ -69,6 +71,8 @@ namespace Tests
             Assert.Equal("Fast", Topic("Speed"));
             Assert.Equal("Slow", Topic("Batch"));
             Assert.Equal("TagName", Topic("Valve1"));
+            Assert.Equal(new[] { "Fast", "Slow", "TagName" }, xml.Descendants("topic").Select(t => (string)t.Attribute("name")).OrderBy(n => n));
+            Assert.DoesNotContain("OtherApp", xml.Descendants("applicationName").Select(a => a.Value));
             Assert.Equal("N7:0.0", xml.XPathEvaluateString("string(//tag[@name='Speed']/itemName)"));
             Assert.Equal("1", xml.XPathEvaluateString("string(//tag[@name='Speed']/scaling)"));
             Assert.Equal("comment 1", xml.XPathEvaluateString("string(//tag[@name='Speed']//extendedProperty[@name='AlarmComment'])"));
@@ -239,15 +243,20 @@ namespace Tests
         {
             var book = this.WriteBook(
                 "book.xlsx",
-                new[] { "TagName", "TagType", "MinEU", "MaxEU", "ComputerName", "ApplicationName", "TopicName", "ItemName", "StorageType" },
-                new[] { "Level", "float", "#0", "#50", "host1", "DASSIDirect", "Fast", "N7:3", "Delta" },
-                new[] { "Motor", "boolean", string.Empty, string.Empty, "host1", "DASSIDirect", "Fast", "B3:1", "Cyclic" });
+                new[] { "TagName", "TagType", "MinEU", "MaxEU", "ComputerName", "ApplicationName", "TopicName", "ItemName", "StorageType", "ServerTimeStamp" },
+                new[] { "Level", "float", "#0", "#50", "host1", "DASSIDirect", "Fast", "N7:3", "Delta", "#1" },
+                new[] { "Motor", "boolean", string.Empty, string.Empty, "host1", "DASSIDirect", "Fast", "B3:1", "Cyclic", "0" },
+                new[] { "Flow", "float", "#0", "#9", string.Empty, "DASSIDirect", "Slow", "N7:4", "Delta" },
+                new[] { "Pump", "boolean", string.Empty, string.Empty, string.Empty, "DASSIDirect", "Slow", "B3:2", "Delta" });
 
             var (code, output) = TestSupport.Run(Exe, $"-F \"{book}\" -O \"{this.folder}/out\"", this.Env);
 
             Assert.True(code == 0, output);
             var xml = XDocument.Load(Path.Combine(this.folder, "out", $"book_{UserId}.xml"));
             Assert.Equal("HOST1 Fast 1 50 2 1", xml.XPathEvaluateString("concat(/idasConfiguration/ioDriver/@name, ' ', //tag[@name='Level']/../@name, ' ', //tag[@name='Level']/@tagType, ' ', //tag[@name='Level']/maxRaw, ' ', //tag[@name='Level']/storageType, ' ', //tag[@name='Motor']/storageType)"));
+            // A boolean cell of 1 is true; rows without a computer name share the node's one server and topic.
+            Assert.Equal("1 0", xml.XPathEvaluateString("concat(//tag[@name='Level']/serverTimeStamp, ' ', //tag[@name='Motor']/serverTimeStamp)"));
+            Assert.Equal("1 2", xml.XPathEvaluateString("concat(count(//topic[@name='Slow']), ' ', count(//topic[@name='Slow']/tag))"));
         }
 
         [Theory]
@@ -290,6 +299,26 @@ namespace Tests
             Assert.Equal(expected, tag?.GetType().Name);
         }
 
+        [Fact]
+        public void TagFieldsAreReadFromTheirOwnBytes()
+        {
+            // Version 9: a discrete I/O tag's item name is text; a real tag's alarm deadband is not
+            // the minor deviation at 730.
+            var discrete9 = (DiscreteDDETagInfo)ReadTag(9, (r, m) => new DiscreteDDETagInfo(r, m), (356, Encoding.ASCII.GetBytes("B3:1")));
+            var real9 = (RealTagInfo)ReadTag(9, (r, m) => new RealTagInfo(r, m), (730, BitConverter.GetBytes(2.5f)), (738, BitConverter.GetBytes(3)));
+
+            // Below version 9: a discrete I/O tag's input conversion follows its item name, not inside
+            // its off message; a real tag's deadbands are floats.
+            var discrete8 = (DiscreteDDETagInfo)ReadTag(8, (r, m) => new DiscreteDDETagInfo(r, m), (122, Encoding.ASCII.GetBytes("Closed valve")), (228, BitConverter.GetBytes(201)));
+            var real8 = (RealTagInfo)ReadTag(8, (r, m) => new RealTagInfo(r, m), (332, BitConverter.GetBytes(1.5f)), (344, BitConverter.GetBytes(0.25f)));
+
+            Assert.Equal("B3:1", discrete9.ItemName);
+            Assert.Equal(3f, real9.RealAlmDeadband);
+            Assert.Equal(201, discrete8.InputConversion);
+            Assert.Equal(1.5f, real8.RealLogDeadband);
+            Assert.Equal(0.25f, real8.RealAlmDeadband);
+        }
+
         [Theory]
         [InlineData("1", "1", true)]
         [InlineData("1", "0", false)]
@@ -325,6 +354,20 @@ namespace Tests
             Put(record, 712, BitConverter.GetBytes(logged));
             fill?.Invoke(record);
             return record;
+        }
+
+        /// <summary>A tag read from a record of the version's size (512 bytes below 9) holding the given bytes.</summary>
+        private static TagInfo ReadTag(int version, Func<byte[], Dictionary<string, FieldMap>, TagInfo> make, params (int At, byte[] Bytes)[] values)
+        {
+            var options = new ImportProcessOptions { InTouchVersion = version };
+            VersionMapper.InitializeFieldMappings(options);
+            var record = new byte[version < 9 ? 512 : 1024];
+            foreach (var (at, bytes) in values)
+            {
+                Put(record, at, bytes);
+            }
+
+            return make(record, options.InTouchFieldMap);
         }
 
         private static void Put(byte[] record, int at, params byte[][] parts)

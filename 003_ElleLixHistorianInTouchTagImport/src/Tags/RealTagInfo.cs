@@ -23,13 +23,13 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
 
         internal RealTagInfo(byte[] tagBuffer, Dictionary<string, FieldMap> fieldMap) : base(tagBuffer, fieldMap)
         {
-            // The log and alarm deadbands are read as int here, even though the other limits in
-            // this record are floats.
+            // The log and alarm deadbands are read as the map types them: floats below version 9,
+            // integers from version 9 on.
             var fieldMapItem = fieldMap["RealTagInfo-RealLogDeadband"];
-            RealLogDeadband = tagBuffer.GetData<int>(fieldMapItem.Type, fieldMapItem.StartIndex);
+            RealLogDeadband = tagBuffer.GetData<float>(fieldMapItem.Type, fieldMapItem.StartIndex);
 
             fieldMapItem = fieldMap["RealTagInfo-RealAlmDeadband"];
-            RealAlmDeadband = tagBuffer.GetData<int>(fieldMapItem.Type, fieldMapItem.StartIndex);
+            RealAlmDeadband = tagBuffer.GetData<float>(fieldMapItem.Type, fieldMapItem.StartIndex);
 
             fieldMapItem = fieldMap["RealTagInfo-InitValue"];
             InitValue = tagBuffer.GetData<float>(fieldMapItem.Type, fieldMapItem.StartIndex);

@@ -314,7 +314,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
                     serverInfo = new IOServerInfo
                     {
                         ApplicationName = GetColumnValue(columns, IDASXlsColumnType.ApplicationName),
-                        ComputerName = GetColumnValue(columns, IDASXlsColumnType.ComputerName),
+                        ComputerName = GetColumnValue(columns, IDASXlsColumnType.ComputerName, processOptions.NodeName),
                         ProtocolType = 2
                     };
                     driverInfo.IOServers.Add(serverInfo);
@@ -499,9 +499,8 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
         /// </summary>
         private static void ParseTagType(TagConfigurationInfo tag, IReadOnlyDictionary<IDASXlsColumnType, string> v)
         {
-            // Indexing throws if the sheet has no tag type column; validation does not require
-            // that column.
-            var tagTypeString = v[IDASXlsColumnType.TagType];
+            // A sheet without a tag type column, which validation allows, matches no type below.
+            var tagTypeString = GetColumnValue(v, IDASXlsColumnType.TagType);
             if ("int2".Equals(tagTypeString, StringComparison.OrdinalIgnoreCase))
             {
                 tag.TagType = (short) enumTagType.Analog;
@@ -746,7 +745,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
 
             // match computer name
             var regex =
-                new Regex(@"^(?=.{1,255})[0-9A-Za-z](?:(?:[0-9A-Za-z]|-){0,61}[0-9A-Za-z])?(?:\.[0-9A-Za-z](?:(?:[0-9A-Za-z]|-){0,61}[0-9A-Za-z])?)*\.?");
+                new Regex(@"^(?=.{1,255})[0-9A-Za-z](?:(?:[0-9A-Za-z]|-){0,61}[0-9A-Za-z])?(?:\.[0-9A-Za-z](?:(?:[0-9A-Za-z]|-){0,61}[0-9A-Za-z])?)*\.?$");
 
             var match = regex.IsMatch(computerNameString);
             return match;
@@ -804,8 +803,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
         }
 
         /// <summary>
-        /// Accepts true, false, 1 or 0, but AsBool reads 1 as false, since bool.TryParse only takes
-        /// true or false.
+        /// Accepts true, false, 1 or 0, as AsBool reads them.
         /// </summary>
         private static bool ValidateBoolean(string value, bool nonEmpty = true)
         {
@@ -1335,11 +1333,11 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
         }
 
         /// <summary>
-        /// Anything not parsing as true, including blank and "1", gives false.
+        /// "1" and anything parsing as true give true; blank and anything else give false.
         /// </summary>
         private static bool AsBool(string value)
         {
-            return bool.TryParse(value, out var result) && result;
+            return "1".Equals(value) || (bool.TryParse(value, out var result) && result);
         }
 
         /// <summary>

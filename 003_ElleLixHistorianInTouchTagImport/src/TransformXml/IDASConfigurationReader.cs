@@ -375,7 +375,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
         private static void UpdateTagDefaultProperties(XmlNode xmlNode, XmlDocument xmlDocument, XmlNamespaceManager xmlNamespaceManager)
         {
             // Discrete messages are settled before the generic defaults. The "boolean" test there
-            // is case-sensitive, unlike the one in ValidateTag.
+            // ignores case, as the one in ValidateTag does.
             UpdateDiscreteTag(xmlNode, xmlDocument, xmlNamespaceManager);
 
             if (SelectChildNode("minRaw", xmlNode, xmlNamespaceManager) == null)
@@ -451,22 +451,22 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
             var messageOff = SelectChildNode("messageOff", xmlNode, xmlNamespaceManager);
             string tagType = SelectChildNode("tagType", xmlNode, xmlNamespaceManager).InnerText;
 
-            // Only a tagType of exactly "boolean" gets On/Off defaults. Every other type has its
-            // message elements removed.
-            if (messageOff == null && tagType.Equals("boolean"))
+            // Only a tagType of "boolean", in any case, gets On/Off defaults. Every other type has
+            // its message elements removed.
+            if (messageOff == null && tagType.Equals("boolean", StringComparison.OrdinalIgnoreCase))
             {
                 AddChildNode("messageOff", "Off", xmlNode, xmlDocument);
             }
-            else if (messageOff != null && !tagType.Equals("boolean"))
+            else if (messageOff != null && !tagType.Equals("boolean", StringComparison.OrdinalIgnoreCase))
             {
                 DeleteChildNode(messageOff);
             }
 
-            if (messageOn == null && tagType.Equals("boolean"))
+            if (messageOn == null && tagType.Equals("boolean", StringComparison.OrdinalIgnoreCase))
             {
                 AddChildNode("messageOn", "On", xmlNode, xmlDocument);
             }
-            else if (messageOn != null && !tagType.Equals("boolean"))
+            else if (messageOn != null && !tagType.Equals("boolean", StringComparison.OrdinalIgnoreCase))
             {
                 DeleteChildNode(messageOn);
             }
@@ -547,7 +547,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
             Int64 storageRateInSeconds = System.Convert.ToInt64(SelectChildNode("storageRateSecs", xmlNode, xmlNamespaceManager).InnerText, CultureInfo.CurrentCulture);
             XmlNode deadbandType = SelectChildNode("deadbandType", xmlNode, xmlNamespaceManager);
 
-            if (!tagType.Equals("boolean", StringComparison.CurrentCultureIgnoreCase) || !tagType.Equals("string", StringComparison.CurrentCultureIgnoreCase))
+            if (!tagType.Equals("boolean", StringComparison.CurrentCultureIgnoreCase) && !tagType.Equals("string", StringComparison.CurrentCultureIgnoreCase))
             {
                 // If storageRate is zero and scan based is on, update with default value of 10
                 if (storageRateInSeconds == 0)

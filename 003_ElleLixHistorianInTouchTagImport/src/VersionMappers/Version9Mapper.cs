@@ -218,7 +218,7 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             //RealTagInfo-RealAlmDeadband 4byte integer :InTouchTagImport.CSpecific#CRealTagInfo     :
             //IntegerTagInfo-IntegergAlmDeadband 4byte integer :InTouchTagImport.CSpecific#CIntegerTagInfo     :
             processOptions.InTouchFieldMap.Add( ( isIntegerTag ) ? prefix + "-IntegergAlmDeadband" : prefix + "-RealAlmDeadband",
-                new FieldMap { Name = ( isIntegerTag ) ? prefix + "-IntegergAlmDeadband" : prefix + "-RealAlmDeadband", StartIndex = 730, Length = 4, Type = TypeCode.Int32 } );
+                new FieldMap { Name = ( isIntegerTag ) ? prefix + "-IntegergAlmDeadband" : prefix + "-RealAlmDeadband", StartIndex = 738, Length = 4, Type = TypeCode.Int32 } );
 
             //RealTagInfo-InitValue
             //IntegerTagInfo-InitValue Offset 376

@@ -108,9 +108,9 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             string prefixChar = isIntegerTag ? "IntegerTagInfo" : "RealTagInfo";
 
             // int.LogDeadband or flt.LogDeadband
-            processOptions.InTouchFieldMap.Add(isIntegerTag ? prefixChar + "-IntegergLogDeadband" : prefixChar + "-RealLogDeadband", new FieldMap { Name = isIntegerTag ? prefixChar + "-IntegergLogDeadband" : prefixChar + "-RealLogDeadband", StartIndex = 332, Length = 4, Type = TypeCode.Int32 });
+            processOptions.InTouchFieldMap.Add(isIntegerTag ? prefixChar + "-IntegergLogDeadband" : prefixChar + "-RealLogDeadband", new FieldMap { Name = isIntegerTag ? prefixChar + "-IntegergLogDeadband" : prefixChar + "-RealLogDeadband", StartIndex = 332, Length = 4, Type = isIntegerTag ? TypeCode.Int32 : TypeCode.Single });
             //int.AlmDeadband or flt.AlmDeadband
-            processOptions.InTouchFieldMap.Add(isIntegerTag ? prefixChar + "-IntegergAlmDeadband" : prefixChar + "-RealAlmDeadband", new FieldMap { Name = isIntegerTag ? prefixChar + "-IntegergAlmDeadband" : prefixChar + "-RealAlmDeadband", StartIndex = 344, Length = 4, Type = TypeCode.Int32 });
+            processOptions.InTouchFieldMap.Add(isIntegerTag ? prefixChar + "-IntegergAlmDeadband" : prefixChar + "-RealAlmDeadband", new FieldMap { Name = isIntegerTag ? prefixChar + "-IntegergAlmDeadband" : prefixChar + "-RealAlmDeadband", StartIndex = 344, Length = 4, Type = isIntegerTag ? TypeCode.Int32 : TypeCode.Single });
 
             // Common int/flt fields
             processOptions.InTouchFieldMap.Add(prefixChar + "-InitValue", new FieldMap { Name = prefixChar + "-InitValue", StartIndex = 164, Length = 4, Type = isIntegerTag ? TypeCode.Int32 : TypeCode.Single });
@@ -141,9 +141,9 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             // 140 (138 + 2). ItemName then covers 144 to 225.
             processOptions.InTouchFieldMap.Add(prefixChar + "-Source", new FieldMap { Name = prefixChar + "-Source", StartIndex = 140, Length = 4, Type = TypeCode.Int32 });
             processOptions.InTouchFieldMap.Add(prefixChar + "-ItemName", new FieldMap { Name = prefixChar + "-ItemName", StartIndex = 144, Length = 81, Type = TypeCode.String });
-            // InputConversion sits before Source here, at 128, unlike the analog DDE layout, where
-            // it comes after ItemName at 296.
-            processOptions.InTouchFieldMap.Add(prefixChar + "-InputConversion", new FieldMap { Name = prefixChar + "-InputConversion", StartIndex = 128, Length = 4, Type = TypeCode.Int32 });
+            // InputConversion follows ItemName at 228 (225 rounded up to four bytes), as in the
+            // analog DDE layout, where it comes after the raw range at 296.
+            processOptions.InTouchFieldMap.Add(prefixChar + "-InputConversion", new FieldMap { Name = prefixChar + "-InputConversion", StartIndex = 228, Length = 4, Type = TypeCode.Int32 });
         }
         /// <summary>
         /// Initializes Discrete tag field mapping for the existing InTouch Tag versions
