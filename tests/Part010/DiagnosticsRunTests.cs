@@ -15,12 +15,14 @@ namespace Tests.Part010
         private static readonly string ProgramData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
         [Theory]
-        [InlineData(1)]
-        [InlineData(0)]
-        [InlineData(null)]
-        public void RunReportsEveryStepOnConsoleAndLog(int? proxyEnable)
+        [InlineData(1, null)]
+        [InlineData(1, "http=127.0.0.1:1;https=127.0.0.1:{0}")]
+        [InlineData(0, null)]
+        [InlineData(null, null)]
+        public void RunReportsEveryStepOnConsoleAndLog(int? proxyEnable, string userProxy)
         {
             // null: the user has no 'Internet Options' key at all, so the user proxy is empty.
+            // A user proxy given per protocol is tested without a system proxy, so the run takes it.
             var withProxy = proxyEnable == 1;
             var folder = TestSupport.NewFolder();
             var logFolder = Path.Combine(ProgramData, "ElleLix", "InsightPublisherDiagnostics");
@@ -41,7 +43,7 @@ namespace Tests.Part010
             File.Copy(Path.Combine(TestSupport.Out, "CliWrap.dll"), Path.Combine(publisher, "aahPublisher.exe"));
             File.Copy(Path.Combine(TestSupport.Out, "Melnovo.dll"), Path.Combine(dmz, "SecureLink.exe"));
             File.WriteAllText(historian + "x64/aahReplication.exe.config", ProxyFile("true", "false", "http://proxy64.test:8080"));
-            File.WriteAllText(historian + "aahReplication.exe.config", ProxyFile("false", "false", "http://proxy32.test:8081"));
+            File.WriteAllText(historian + "aahReplication.exe.config", ProxyFile(null, "false", "http://proxy32.test:8081"));
             File.WriteAllText(historian + "aahReplicationSvc.exe.config", "<?xml version=\"1.0\"?><configuration><appSettings /></configuration>");
             File.WriteAllText(Path.Combine(publisher, "aahIDAS.exe.config"), ProxyFile("true", "false", "http://publisher.test:3128"));
             Directory.CreateDirectory(idasFolder);
@@ -65,12 +67,12 @@ namespace Tests.Part010
                 if (proxyEnable != null)
                 {
                     seed.Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable", proxyEnable, RegistryValueKind.DWord)
-                        .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer", "127.0.0.1:" + proxy.Port);
+                        .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer", string.Format(userProxy ?? "127.0.0.1:{0}", proxy.Port));
                 }
 
                 try
                 {
-                    var http = withProxy ? "http://127.0.0.1:" + proxy.Port : string.Empty;
+                    var http = withProxy && userProxy == null ? "http://127.0.0.1:" + proxy.Port : string.Empty;
                     var (code, output) = TestSupport.Run("MelnovoDiagnostics.exe", environment: new Dictionary<string, string> { ["http_proxy"] = http, ["HTTP_PROXY"] = http });
                     var log = File.ReadAllText(Directory.GetFiles(logFolder).Except(oldLogs).Single());
 
@@ -79,7 +81,7 @@ namespace Tests.Part010
                     Assert.Contains("OS Architecture: Test Server 2019 (", output);
                     Assert.Contains("Release ID-1809 BuildNo-(17763)", output);
                     Assert.Contains(".NET Require Strong Cryptography:  Yes (default to TLS 1.2) 32-bit and 64-bit", output);
-                    Assert.Contains("The user's 'Internet Options' proxy is :" + (withProxy ? " http://127.0.0.1:" + proxy.Port : proxyEnable == 0 ? " Not specified" : Environment.NewLine), output);
+                    Assert.Contains("The user's 'Internet Options' proxy is :" + (withProxy ? " " + string.Format(userProxy ?? "http://127.0.0.1:{0}", proxy.Port) : proxyEnable == 0 ? " Not specified" : Environment.NewLine), output);
                     Assert.Contains("The system WinHTTP proxy is : http://127.0.0.1:3128", output);
                     var lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
                     Assert.Contains("Interface: lo", lines);
@@ -89,6 +91,7 @@ namespace Tests.Part010
                     Assert.Contains("DMZ Secure Link is listening on (all addresses), Port:8443 and forwarding to upstream.test:3128", output);
                     Assert.Contains("DMZ Secure Link Version: " + FileVersionInfo.GetVersionInfo(Path.Combine(dmz, "SecureLink.exe")).FileVersion + "  ", output);
                     Assert.Contains("Replication (64-bit) file proxy: enabled as http://proxy64.test:8080", output);
+                    // The 32-bit file leaves 'enabled' out: it is off, whatever the 64-bit file set.
                     Assert.Contains("Replication (32-bit) file proxy:disabled, but set to http://proxy32.test:8081", output);
                     Assert.Contains("Replication (2014 R2 SP1) file proxy: Not specified.", output);
                     Assert.Contains("Publisher Configuration proxies:enabled as http://publisher.test:3128", output);
@@ -143,6 +146,6 @@ namespace Tests.Part010
         }
 
         private static string ProxyFile(string enabled, string useSystemDefault, string address) =>
-            $"<?xml version=\"1.0\"?><configuration><system.net><defaultProxy enabled=\"{enabled}\"><proxy usesystemdefault=\"{useSystemDefault}\" proxyaddress=\"{address}\" /></defaultProxy></system.net></configuration>";
+            $"<?xml version=\"1.0\"?><configuration><system.net><defaultProxy{(enabled == null ? string.Empty : $" enabled=\"{enabled}\"")}><proxy usesystemdefault=\"{useSystemDefault}\" proxyaddress=\"{address}\" /></defaultProxy></system.net></configuration>";
     }
 }

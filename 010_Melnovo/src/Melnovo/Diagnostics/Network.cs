@@ -141,7 +141,7 @@ namespace Melnovo.Diagnostics
             
             try
             {
-                Socket temp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket temp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // Connect either succeeds or throws, so the not-connected branch below is reached
                 // only in unusual cases.
                 temp.Connect(hostname, port);
@@ -353,7 +353,7 @@ namespace Melnovo.Diagnostics
             try
             {
 
-                HttpClientHandler handler = new HttpClientHandler();
+                using HttpClientHandler handler = new HttpClientHandler();
                 handler.UseDefaultCredentials = true;
 
                 if (!string.IsNullOrEmpty(proxyUri))
@@ -361,9 +361,9 @@ namespace Melnovo.Diagnostics
                     handler.Proxy = new WebProxy(proxyUri, false);
                 }
 
-                HttpClient tempclient = new HttpClient(handler);
+                using HttpClient tempclient = new HttpClient(handler);
                 
-                // Any failure here leaves the handler and client undisposed.
+                // A failure here still disposes the handler and client, through their using.
                 HttpResponseMessage callResult = tempclient.GetAsync(uri).Result;
                 callResult.EnsureSuccessStatusCode();
 

@@ -21,8 +21,9 @@ namespace Melnovo.Diagnostics
         {
             var ProxyConfig = string.Empty;
 
-            // Values left over from an earlier file are not reset on success, so an attribute
-            // missing from this file keeps the previous file's value.
+            // Each file starts from the defaults, so an attribute missing from this file does not
+            // keep an earlier file's value.
+            ResetToDefaults();
             if (!XmlConfig.GetAppConfiguration(exeFile, label))
             {
                 // failed to open or parse .config file, reset to known defaults

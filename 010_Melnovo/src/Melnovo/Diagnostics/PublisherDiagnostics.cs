@@ -53,9 +53,10 @@ namespace Melnovo.Diagnostics
                 // OpenSubKey returns null for a missing key and GetValue returns null for a
                 // missing value. Either case throws here and lands in the catch, so the
                 // IsNullOrEmpty checks below only normalise an empty string.
-                var osName = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue("ProductName").ToString();
-                var rid = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue("ReleaseId").ToString();
-                var buildNo = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue("CurrentBuildNumber").ToString();
+                using var currentVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                var osName = currentVersion.GetValue("ProductName").ToString();
+                var rid = currentVersion.GetValue("ReleaseId").ToString();
+                var buildNo = currentVersion.GetValue("CurrentBuildNumber").ToString();
                 var arch = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
                 osName = string.IsNullOrEmpty(osName) ? string.Empty : osName;
                 rid = string.IsNullOrEmpty(rid) ? string.Empty : rid;
@@ -85,9 +86,10 @@ namespace Melnovo.Diagnostics
             {
                 // A missing ProxyEnable value throws here and returns an empty string, not "Not
                 // specified"; the caller treats both as no proxy.
-                if (Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings").GetValue("ProxyEnable").ToString() != "0")
+                using var internetSettings = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings");
+                if (internetSettings.GetValue("ProxyEnable").ToString() != "0")
                 {
-                    var value = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings").GetValue("ProxyServer");
+                    var value = internetSettings.GetValue("ProxyServer");
                     if (value != null)
                     {
                         if (value.ToString().Contains("http"))
@@ -113,7 +115,8 @@ namespace Melnovo.Diagnostics
         {
             try
             {
-                var key = (byte[])Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Connections").GetValue("WinHttpSettings");
+                using var connections = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Connections");
+                var key = (byte[])connections.GetValue("WinHttpSettings");
                 if (key != null)
                 {
                     // The length byte needs only Length > 12, but the slice needs 16 + noOfChar
@@ -297,8 +300,8 @@ namespace Melnovo.Diagnostics
         }
 
         /// <summary>
-        /// Runs Get-NetRoute for the next hop and returns the last destination prefix printed. It
-        /// returns "" when nothing is printed and null on failure.
+        /// Runs Get-NetRoute for the next hop on the interface and returns the last destination
+        /// prefix printed. It returns "" when nothing is printed and null on failure.
         /// </summary>
         public static async Task<string> Checkdestination(string gateway, int id)
         {
@@ -309,7 +312,7 @@ namespace Melnovo.Diagnostics
                 // single-quoted literal.
                 var newgateway = "'" + (gateway ?? string.Empty).Replace("'", "''") + "'";
                 string Output = "";
-                var arg = "Get-NetRoute -Nexthop " + newgateway + " | Select-Object -ExpandProperty DestinationPrefix";
+                var arg = "Get-NetRoute -InterfaceIndex " + id + " -Nexthop " + newgateway + " | Select-Object -ExpandProperty DestinationPrefix";
 
                 await Cli.Wrap("powershell")
                     .WithArguments(
@@ -322,9 +325,8 @@ namespace Melnovo.Diagnostics
 
                 if (Result.Count > 0)
                 {
-                    // Lines from the pipe delegate are not null, so this branch nearly always
-                    // takes the last line as is, even when it is blank.
-                    if (Result[^1] != null)
+                    // A blank last line falls through to the last line that is not blank.
+                    if (Result[^1].Trim().Length != 0)
                     {
                         Output = Result[^1];
                     }

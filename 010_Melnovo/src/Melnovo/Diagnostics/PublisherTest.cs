@@ -187,13 +187,16 @@ namespace Melnovo.Diagnostics
                 // both are plain comparisons.
                 if (httpProxy == "" & HTTP != "Not specified" & HTTP != "")
                 {
-                    httpProxy = HTTP;
+                    // Per-protocol settings ("http=host:port;https=host:port") give their https entry,
+                    // else the first; an address without a port has its scheme's (80 for http).
+                    var entries = HTTP.Split(';');
+                    var entry = Array.Find(entries, e => e.StartsWith("https=", StringComparison.OrdinalIgnoreCase)) ?? entries[0];
+                    entry = entry.Substring(entry.IndexOf('=') + 1);
+                    httpProxy = entry.Contains("://") ? entry : "http://" + entry;
 
-                    HTTP = HTTP.Replace("http://", "");
-                    var HTTParray = HTTP.Split(':');
-
-                    httpProxyHost = HTTParray[0];
-                    httpProxyPort = int.Parse(HTTParray[1]);
+                    var proxyUri = new Uri(httpProxy);
+                    httpProxyHost = proxyUri.Host;
+                    httpProxyPort = proxyUri.Port;
                 }
 
                 // test for proxy connectivity
@@ -298,8 +301,6 @@ namespace Melnovo.Diagnostics
                 Logger.LogEmptyLine(1);
 
                 Logger.LogMsgwithTime("Tests completed at");
-                // The log is closed only on the success path. When the catch runs, the log file
-                // stays open.
                 Logger.closelog();
             }
             catch (Exception e)
@@ -307,6 +308,7 @@ namespace Melnovo.Diagnostics
                 Logger.ExceptionMSG("RunAllTests: Exception-" + e.Message);
                 Console.WriteLine(e.Message);
                 Console.WriteLine(e.StackTrace);
+                Logger.closelog();
             }
         }
     }

@@ -61,10 +61,11 @@ namespace Melnovo.Diagnostics
                         // Ignoring DTDs lets these files load without fetching or expanding
                         // external definitions.
                         settings.DtdProcessing = DtdProcessing.Ignore;
-                        // The reader is never disposed, so each file stays open until the garbage
-                        // collector runs.
-                        XmlReader xReader = XmlReader.Create(filePath, settings);
-                        xDoc.Load(xReader);
+                        // The reader is disposed once loaded, so no file stays open.
+                        using (XmlReader xReader = XmlReader.Create(filePath, settings))
+                        {
+                            xDoc.Load(xReader);
+                        }
 
                         //since we aren't sure if the document consumed is a IDAS configuration diocument first check for node name
                         //match to IDAS translating the node name to lower case.
@@ -95,7 +96,7 @@ namespace Melnovo.Diagnostics
         {
             try
             {
-                var regkey = Registry.LocalMachine.OpenSubKey(strBasePath + @"\ElleLix\Historian\Setup");
+                using var regkey = Registry.LocalMachine.OpenSubKey(strBasePath + @"\ElleLix\Historian\Setup");
                 if (regkey != null)
                 {
                     object value = regkey.GetValue("InstallPath");
@@ -217,9 +218,8 @@ namespace Melnovo.Diagnostics
                                             }
 
                                             // The proxyaddress attribute is read only when
-                                            // usesystemdefault is false. This may be the flag's
-                                            // value from an earlier file, since it is not reset
-                                            // here.
+                                            // usesystemdefault is false, as given in this file or
+                                            // by default.
                                             if (ProxyConfig.useSysProxy == false)
                                             {
                                                 var proxyAddressAttribute = defaultProxyChildNode.Attributes["proxyaddress"];
