@@ -104,12 +104,24 @@ namespace Tests.Part001
                 listener.Start();
                 new Thread(() =>
                 {
-                    var context = listener.GetContext();
-                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/ok" ? 200 : 404;
-                    context.Response.Close();
+                    try
+                    {
+                        while (true)
+                        {
+                            var context = listener.GetContext();
+                            context.Response.StatusCode = context.Request.Url.AbsolutePath == "/ok" ? 200 : 404;
+                            context.Response.OutputStream.Write(new byte[1000], 0, 1000);
+                            context.Response.Close();
+                        }
+                    }
+                    catch (HttpListenerException)
+                    {
+                        // closed at the end of the test
+                    }
                 }) { IsBackground = true }.Start();
                 var config = this.Config(Plugin, $"http://localhost:{port}/{page}");
-                Assert.Equal(expected, InDomain(config, d => d.CanAccess()));
+                // Checked again and again, as each check gives its connection back.
+                Assert.Equal(expected, InDomain(config, d => d.CanAccess() && d.CanAccess() && d.CanAccess()));
             }
         }
 

@@ -25,8 +25,8 @@ namespace ElleLix.Historian.CloudConfigurator.Services
 
                 var httpRequest = WebRequest.Create(ConfigurationManager.AppSettings["DataSourceRegistrationUrl"]);
                 // A non-success HTTP status throws WebException here, so it reaches the catch and
-                // returns false; the response is not disposed.
-                var httpResponse = (HttpWebResponse)httpRequest.GetResponse();
+                // returns false; a response is disposed, which gives its connection back.
+                using var httpResponse = (HttpWebResponse)httpRequest.GetResponse();
 
                 Logger.LogTrace("Finished checking if MELNOVO Insight can be accessed. Status Code: " + httpResponse.StatusCode.ToString());
 

@@ -139,7 +139,7 @@ namespace ElleLix.Historian.CloudConfigurator.ViewModels
                 {
                     // The proxy is appended after encryption as a plain ";ProxyServer=" suffix, so
                     // both the file and the publisher's -d argument carry it unencrypted.
-                    protectedData += string.Format(CultureInfo.InvariantCulture, ";ProxyServer=\"" + proxyServerOption + "\"");
+                    protectedData += string.Format(CultureInfo.InvariantCulture, ";ProxyServer=\"{0}\"", proxyServerOption);
                 }
 
                 string publisherExe = ConfigurationManager.AppSettings["PublisherProcess"];
@@ -159,12 +159,12 @@ namespace ElleLix.Historian.CloudConfigurator.ViewModels
                     string filePath = (string)Application.Current.Properties["ImportFilePath"];
                     if (!string.IsNullOrEmpty(filePath))
                     {
-                        importFile = string.Format(CultureInfo.InvariantCulture, "-f \"" + filePath + "\"");
+                        importFile = string.Format(CultureInfo.InvariantCulture, "-f \"{0}\"", filePath);
                     }
 
                     // The protected data is passed on the command line, so its length is limited
                     // by the command line length the OS allows.
-                    var arguments = string.Format(CultureInfo.InvariantCulture, "-q " + importFile + " -d " + protectedData);
+                    var arguments = string.Format(CultureInfo.InvariantCulture, "-q {0} -d {1}", importFile, protectedData);
 
                     // Unknown mode is treated the same as InTouch here, as it is in LoginCompleted
                     // and when choosing the statistics assembly.
@@ -172,7 +172,7 @@ namespace ElleLix.Historian.CloudConfigurator.ViewModels
                     {
                         if ((Application.Current.Properties["InTouchAppPath"] != null) && (!string.IsNullOrEmpty(Application.Current.Properties["InTouchAppPath"].ToString())))
                         {
-                            arguments += string.Format(CultureInfo.CurrentCulture, " -P \"" + (string)Application.Current.Properties["InTouchAppPath"] + "\"");
+                            arguments += string.Format(CultureInfo.CurrentCulture, " -P \"{0}\"", (string)Application.Current.Properties["InTouchAppPath"]);
                         }
 
                         // The cast assumes the property holds a bool; any other value throws and
@@ -192,11 +192,11 @@ namespace ElleLix.Historian.CloudConfigurator.ViewModels
                         CreateNoWindow = true
                     };
 
-                    var process = Process.Start(processStartInfo);
+                    using var process = Process.Start(processStartInfo);
 
                     if (process == null)
                     {
-                        throw new Exception(string.Format(CultureInfo.InvariantCulture, "Unable to start " + publisherExe + " " + arguments));
+                        throw new Exception(string.Format(CultureInfo.InvariantCulture, "Unable to start {0} {1}", publisherExe, arguments));
                     }
 
                     // This blocks the calling thread with no timeout until the publisher exits;
