@@ -1,4 +1,4 @@
-namespace Tests.Part001
+namespace Tests
 {
     using System;
     using System.IO;
@@ -187,7 +187,7 @@ namespace Tests.Part001
         private static T InDomain<T>(string configFile, Func<Runner, T> use)
         {
             var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(Runner).Assembly.Location), ConfigurationFile = configFile };
-            var domain = AppDomain.CreateDomain("Part001-" + Guid.NewGuid(), null, setup);
+            var domain = AppDomain.CreateDomain("CloudConfigurator-" + Guid.NewGuid(), null, setup);
             try
             {
                 return use((Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName));
