@@ -1,4 +1,4 @@
-namespace Tests.Part002
+namespace Tests
 {
     using System;
     using System.Collections.Generic;
