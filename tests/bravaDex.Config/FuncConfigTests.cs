@@ -1,4 +1,4 @@
-namespace Tests.Part004
+namespace Tests
 {
     using System;
     using System.Linq;
@@ -28,8 +28,8 @@ namespace Tests.Part004
             var raw = new Mono.Security.X509.X509CertificateBuilder(3)
             {
                 SerialNumber = Guid.NewGuid().ToByteArray(),
-                IssuerName = "CN=Tests.Part004",
-                SubjectName = "CN=Tests.Part004",
+                IssuerName = "CN=Tests.bravaDex.Config",
+                SubjectName = "CN=Tests.bravaDex.Config",
                 NotBefore = DateTime.UtcNow.AddDays(-1),
                 NotAfter = DateTime.UtcNow.AddDays(1),
                 SubjectPublicKey = key,
