@@ -1,4 +1,4 @@
-namespace Tests.Part007
+namespace Tests
 {
     using Microsoft.Win32;
     using Xunit;
