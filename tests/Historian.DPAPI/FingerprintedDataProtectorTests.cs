@@ -1,4 +1,4 @@
-namespace Tests.Part008
+namespace Tests
 {
     using System.Security;
     using System.Text;
