@@ -1,4 +1,4 @@
-namespace Tests.Part010
+namespace Tests
 {
     using System;
     using System.IO;
