@@ -23,13 +23,13 @@ namespace Historian.DPAPI
         /// version 2 is ever called. Version 1 values depend on this hardware fingerprint, so
         /// replacing the CPU, BIOS, board or disk makes them unreadable.
         /// </summary>
-        private static readonly byte[] AdditionalEntropy = Value;
+        private static readonly byte[] AdditionalEntropy = HardwareFingerprint;
 
         private static readonly RNGCryptoServiceProvider RngCsp = new RNGCryptoServiceProvider();
 
         private static readonly UTF8Encoding Encoding = new UTF8Encoding();
 
-        private static byte[] Value
+        private static byte[] HardwareFingerprint
         {
             get
             {
