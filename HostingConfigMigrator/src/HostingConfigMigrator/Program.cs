@@ -162,7 +162,8 @@ namespace HostingConfigMigrator
                 }
                 catch (NotImplementedException)
                 {
-                    // Mono has no SID; part 003 names the files with the user's numeric id instead.
+                    // Mono has no SID; the tag import (ElleLix.Historian.InTouchTagImport) names the files
+                    // with the user's numeric id instead.
                     sid = windowsIdentity.Token.ToInt64().ToString(CultureInfo.InvariantCulture);
                 }
 
