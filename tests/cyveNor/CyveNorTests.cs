@@ -12,7 +12,7 @@ namespace Tests
     using Xunit;
 
     /// <summary>
-    /// Part 002 loaded as the publisher loads it, with installer keys of this test's own product codes
+    /// cyveNor loaded as the publisher loads it, with installer keys of this test's own product codes
     /// seeded under the two upgrade codes and a licence file of its own; all removed afterwards.
     /// </summary>
     public sealed class CyveNorTests : IDisposable
