@@ -113,7 +113,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 }
                 // ReadByte returns -1 past the end of the file, so a file shorter than five bytes
                 // fails this check.
-                return version >= (byte)5;
+                return version >= 5;
             }
             catch (IOException)
             {
@@ -162,11 +162,11 @@ namespace ElleLix.Historian.InTouchTagImport
             {
                 // The buffer holds 255 characters, so a longer directory value comes back
                 // truncated.
-                StringBuilder appName = new StringBuilder(255);
+                StringBuilder appDirectory = new StringBuilder(255);
                 try
                 {
-                    GetPrivateProfileString("InTouch", "ApplicationDirectory", string.Empty, appName, 255, fileName);
-                    appPath = appName.ToString();
+                    GetPrivateProfileString("InTouch", "ApplicationDirectory", string.Empty, appDirectory, 255, fileName);
+                    appPath = appDirectory.ToString();
                 }
                 catch
                 {
