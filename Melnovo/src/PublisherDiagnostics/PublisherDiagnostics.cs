@@ -7,10 +7,10 @@ namespace PublisherDiagnostics
     /// <summary>
     /// Shape of the URL list the cloud service returns under its "Data" member.
     /// </summary>
-    public class UrLs
+    public class UrlList
     {
         [JsonProperty("URLs", Required = Required.Always)]
-        public List<Url> UrLsUrLs { get; set; }
+        public List<Url> Urls { get; set; }
     }
 
     public class Url
@@ -19,7 +19,7 @@ namespace PublisherDiagnostics
         /// Required.Always makes deserialization throw if any of these three members is absent.
         /// </summary>
         [JsonProperty("URL", Required = Required.Always)]
-        public Uri UrlUrl { get; set; }
+        public Uri Address { get; set; }
 
         [JsonProperty("Location", Required = Required.Always)]
         public string Location { get; set; }

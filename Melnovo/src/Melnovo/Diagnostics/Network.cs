@@ -381,7 +381,7 @@ namespace Melnovo.Diagnostics
 
                 for (int i = 0; i < scannedData["URLs"].Count(); i++)
                 {
-                    mylist.Add(scannedData["URLs"][i].UrlUrl.ToString());
+                    mylist.Add(scannedData["URLs"][i].Address.ToString());
                 }
 
                 handler.Dispose();
