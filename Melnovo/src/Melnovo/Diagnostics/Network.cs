@@ -418,11 +418,11 @@ namespace Melnovo.Diagnostics
                 }
 
                 List<string> res = new List<string>();
-                var tt = new Dictionary<string, string>();
+                var routeFields = new Dictionary<string, string>();
 
-                string jj = "\"" + nameOrAddress + "\"";
+                string quotedAddress = "\"" + nameOrAddress + "\"";
                 await CliWrap.Cli.Wrap("powershell")
-                 .WithArguments(new[] { "Find-NetRoute -RemoteIPAddress " + jj })
+                 .WithArguments(new[] { "Find-NetRoute -RemoteIPAddress " + quotedAddress })
                 .WithStandardOutputPipe(CliWrap.PipeTarget.ToDelegate(i => res.Add(i)))
                 .WithValidation(CliWrap.CommandResultValidation.None)
                  .ExecuteAsync();
@@ -435,9 +435,9 @@ namespace Melnovo.Diagnostics
                         // first occurrence of each name wins.
                         string[] splitmsg = msg.ToString().Trim().Split(':');
 
-                        if (!tt.ContainsKey(splitmsg[0].Trim()))
+                        if (!routeFields.ContainsKey(splitmsg[0].Trim()))
                         {
-                            tt.Add(splitmsg[0].Trim(), splitmsg[1].Trim());
+                            routeFields.Add(splitmsg[0].Trim(), splitmsg[1].Trim());
 
                         }
 
@@ -446,10 +446,10 @@ namespace Melnovo.Diagnostics
 
  
 
-                string nextHop = tt.ContainsKey("NextHop") ? tt["NextHop"].Trim() : " ";
-                string ipAddress = tt.ContainsKey("IPAddress") ? tt["IPAddress"].Trim() : " ";
-                string state = tt.ContainsKey("State") ? tt["State"].Trim() : " ";
-                string interfaceID = tt.ContainsKey("InterfaceIndex") ? tt["InterfaceIndex"].Trim() : " ";
+                string nextHop = routeFields.ContainsKey("NextHop") ? routeFields["NextHop"].Trim() : " ";
+                string ipAddress = routeFields.ContainsKey("IPAddress") ? routeFields["IPAddress"].Trim() : " ";
+                string state = routeFields.ContainsKey("State") ? routeFields["State"].Trim() : " ";
+                string interfaceID = routeFields.ContainsKey("InterfaceIndex") ? routeFields["InterfaceIndex"].Trim() : " ";
 
                 if (nextHop != "0.0.0.0")
                 {
