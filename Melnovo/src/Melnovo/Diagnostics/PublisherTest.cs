@@ -224,9 +224,9 @@ namespace Melnovo.Diagnostics
 
                         // The expected result here is a failure: a plain-HTTP site should be
                         // refused by a DMZ Secure Link proxy, so false is reported as success.
-                        bool Isblocked = Network.CheckHttp("http://www.apple.com", httpProxy, false, false);
+                        bool IsReachable = Network.CheckHttp("http://www.apple.com", httpProxy, false, false);
 
-                        if (Isblocked == false)
+                        if (IsReachable == false)
                         {
                             Logger.Success("DMZ Secure Link correctly blocked access to http://www.apple.com");
                         }

@@ -188,15 +188,15 @@ namespace Melnovo.Diagnostics
                         var sectionXmlDoc = new ConfigXmlDocument();
                         sectionXmlDoc.LoadXml(sectionXml);
 
-                        var defaultProxyNode = sectionXmlDoc.SelectNodes("//defaultProxy");
+                        var defaultProxyNodes = sectionXmlDoc.SelectNodes("//defaultProxy");
 
-                        if (defaultProxyNode != null)
+                        if (defaultProxyNodes != null)
                         {
-                            foreach (XmlNode defaultProxyNodes in defaultProxyNode)
+                            foreach (XmlNode defaultProxyNode in defaultProxyNodes)
                             {
-                                if (defaultProxyNodes.Attributes != null)
+                                if (defaultProxyNode.Attributes != null)
                                 {
-                                    var defaultProxyAttribute = defaultProxyNodes.Attributes["enabled"];
+                                    var defaultProxyAttribute = defaultProxyNode.Attributes["enabled"];
                                     if (defaultProxyAttribute != null)
                                     {
                                         // Convert.ToBoolean accepts only "true" or "false", in any
@@ -205,9 +205,9 @@ namespace Melnovo.Diagnostics
                                         ProxyConfig.enabled = Convert.ToBoolean(defaultProxyAttribute.Value);
                                     }
 
-                                    if (defaultProxyNodes.HasChildNodes)
+                                    if (defaultProxyNode.HasChildNodes)
                                     {
-                                        var defaultProxyChildNode = defaultProxyNodes.SelectSingleNode("proxy");
+                                        var defaultProxyChildNode = defaultProxyNode.SelectSingleNode("proxy");
                                         if (defaultProxyChildNode != null && defaultProxyChildNode.Attributes != null)
                                         {
                                             XmlAttribute usesystemdefaultAttribute =
