@@ -19,9 +19,9 @@ namespace System.Runtime.CompilerServices {
                 Array.Copy(array, offset, subArray, 0, length);
                 return subArray;
             }
-            T[] subArray2 = (T[])Array.CreateInstance(array.GetType().GetElementType(), length);
-            Array.Copy(array, offset, subArray2, 0, length);
-            return subArray2;
+            T[] elementTypedSubArray = (T[])Array.CreateInstance(array.GetType().GetElementType(), length);
+            Array.Copy(array, offset, elementTypedSubArray, 0, length);
+            return elementTypedSubArray;
         }
     }
 }
