@@ -45,7 +45,7 @@ namespace ElleLix.Historian.InTouchTagImport
             // If the options is not correctly set, then we cannot proceed further.
             if (this.processOptions == null)
             {
-                return 28;
+                return ErrorCodes.InvalidArgument;
             }
 
             var processor = new TagImportProcessor(this.processOptions);
@@ -78,7 +78,7 @@ namespace ElleLix.Historian.InTouchTagImport
                     if (!this.ValidateInTouchApplication())
                     {
                         // If the validation failed due to an unsupported version, the configuration file is still written.
-                        if (this.lastErrorCode == 201)
+                        if (this.lastErrorCode == ErrorCodes.FailedToReadTagNameFile)
                         {
                             // With an unsupported version the configuration file is still written,
                             // and the caller gets 201 instead of 0.
@@ -633,7 +633,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 this.processOptions.InTouchApplicationPath = InTouchHelper.GetIntouchApplicationPath();
                 if (string.IsNullOrEmpty(this.processOptions.InTouchApplicationPath))
                 {
-                    throw new TagImportProcessorException(Resources.InvalidInTouchApplicationPath, 104);
+                    throw new TagImportProcessorException(Resources.InvalidInTouchApplicationPath, ErrorCodes.IntouchPathNotFound);
                 }
             }
 
@@ -795,19 +795,19 @@ namespace ElleLix.Historian.InTouchTagImport
             // Checks if dde.cfg is present or not.
             if (!File.Exists(Path.Combine(appPath, "dde.cfg")))
             {
-                throw new TagImportProcessorException(Resources.DDECONFIGLOADERROR, 202);
+                throw new TagImportProcessorException(Resources.DDECONFIGLOADERROR, ErrorCodes.DdeConfigFileNotFound);
             }
 
             // Checks if vers_res.inf is present or not.
             if (!File.Exists(Path.Combine(appPath, "vers_res.inf")))
             {
-                throw new TagImportProcessorException(Resources.VERS_RES_FILELOADERROR, 203);
+                throw new TagImportProcessorException(Resources.VERS_RES_FILELOADERROR, ErrorCodes.VersionFileNotFound);
             }
 
             // Checks if tagname.dat is present or not.
             if (!File.Exists(Path.Combine(appPath, this.processOptions.TagsFileName)))
             {
-                throw new TagImportProcessorException(Resources.TAGNAMELOADERROR, 204);
+                throw new TagImportProcessorException(Resources.TAGNAMELOADERROR, ErrorCodes.TagNameFileNotFound);
             }
 
             return this.ValidateInTouchVersion();
@@ -827,7 +827,7 @@ namespace ElleLix.Historian.InTouchTagImport
             {
                 // ProcessImport checks for 201 to decide whether to write the configuration file
                 // anyway.
-                this.lastErrorCode = 201;
+                this.lastErrorCode = ErrorCodes.FailedToReadTagNameFile;
 
                 // Log a message.
                 Logger.LogError(string.Format(

@@ -129,7 +129,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 }
                 else
                 {
-                    throw new TagImportProcessorException(Resources.NoTopicsOrTagsAvailableToWrite, 101);
+                    throw new TagImportProcessorException(Resources.NoTopicsOrTagsAvailableToWrite, ErrorCodes.EmptyConfiguration);
                 }
 
                 // When alarm publishing is off, the earlier publisher registration and file are
@@ -164,7 +164,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     $"{Resources.TagImportErrorMessage}\n{ex.Message}",
                     ex,
-                    102);
+                    ErrorCodes.ImportTagsFailed);
             }
         }
 
@@ -221,7 +221,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     Resources.ConfigurationFileWriteException,
                     ex,
-                    105);
+                    ErrorCodes.DirectoryAccessDenied);
             }
         }
 
@@ -255,7 +255,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     Resources.ConfigurationFileWriteException,
                     ex,
-                    105);
+                    ErrorCodes.DirectoryAccessDenied);
             }
         }
 
@@ -288,7 +288,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     Resources.ConfigurationFileWriteException,
                     ex,
-                    105);
+                    ErrorCodes.DirectoryAccessDenied);
             }
         }
 
@@ -324,7 +324,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     Resources.ConfigurationFileWriteException,
                     ex,
-                    105);
+                    ErrorCodes.DirectoryAccessDenied);
             }
         }
 
@@ -980,7 +980,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 throw new TagImportProcessorException(
                     $"{Resources.TagImportErrorMessage}\n{ex.Message}",
                     ex,
-                    102);
+                    ErrorCodes.ImportTagsFailed);
             }
             finally
             {

@@ -122,7 +122,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
                 {
                     throw new TagImportProcessorException(
                         string.Format(CultureInfo.CurrentCulture, "Xml file '{0}' contains all invalid tags. All Tags are rejected.", this.processOptions.ImportFilePath),
-                        102);
+                        ErrorCodes.ImportTagsFailed);
                 }
 
                 // Connection details go on the root only after the tag pass, and only if at least
