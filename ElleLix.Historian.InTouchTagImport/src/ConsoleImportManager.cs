@@ -154,8 +154,7 @@ namespace ElleLix.Historian.InTouchTagImport
         /// <returns>Returns instance of type <see cref="IOServerInfo"/>.</returns>
         private static IOServerInfo GetDefaultIOServer(string nodeName, string serverName, int sourceId)
         {
-            // ProtocolType 2 is the same value as Constants.PROTOCOLSUITELINK.
-            var server = new IOServerInfo() { ApplicationName = "View", ComputerName = nodeName, ProtocolType = 2 };
+            var server = new IOServerInfo() { ApplicationName = "View", ComputerName = nodeName, ProtocolType = Constants.PROTOCOLSUITELINK };
             // The topic is named "TagName", so a -T list must include "TagName" or FilterTopics
             // drops this server.
             var topic = new IOTopicInfo { SourceId = sourceId, SourceName = serverName, Name = "TagName" };

@@ -781,23 +781,23 @@ namespace ElleLix.Historian.InTouchTagImport
                 // The first record only holds size information, so reading starts one record in.
                 // Records are 512 bytes for versions below 9 and 1024 bytes otherwise, and the
                 // skipped header is the same size.
-                var size = 512;
+                var size = Constants.TAGSIZE_VERSIONBELOW9;
 
                 // InTouch first record is a size information.
-                fileStream.Position = 512;
+                fileStream.Position = Constants.TAGSIZE_VERSIONBELOW9;
 
                 // InTouch 10.5 x64 and above participates in supporting variable length tag/tagex record
                 // For communication with InTouch < 10.5, tag/tagex offsetinfo is needed and InTouch less 
                 // than 10.5 have fixed record size.
                 if (this.processOptions.InTouchVersion < 9)
                 {
-                    tagByteArray = new byte[512];
+                    tagByteArray = new byte[Constants.TAGSIZE_VERSIONBELOW9];
                 }
                 else
                 {
-                    tagByteArray = new byte[1024];
-                    fileStream.Position = 1024;
-                    size = 1024;
+                    tagByteArray = new byte[Constants.TAGSIZE];
+                    fileStream.Position = Constants.TAGSIZE;
+                    size = Constants.TAGSIZE;
                 }
 
                 // Each pass consumes one fixed-size record. TagFactory.CreateTag returns null for
@@ -841,7 +841,7 @@ namespace ElleLix.Historian.InTouchTagImport
                     fileStream.Read(tagByteArray, 0, 512);
 
                     // alarm comment is already populated for Mapped memory tags
-                    var almComment = tagByteArray.GetString(46, 132);
+                    var almComment = tagByteArray.GetString(46, Constants.ALARMCOMMENTLENGHT);
                     var tagInfo = tagInfoList.FirstOrDefault(mo => mo.Name.Equals(
                             TagFactory.TagNames.ElementAt<string>(index),
                             StringComparison.OrdinalIgnoreCase));

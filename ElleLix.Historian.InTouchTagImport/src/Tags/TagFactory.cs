@@ -169,7 +169,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
                     case TagTypeCode.CI_DSC_IN:
                     case TagTypeCode.CI_DSC_OUT:
                         // I/O Discrete - InTouch_InOut = 2 - DDE, 1 = InOut
-                        tagTypeInfo = InTouchIOType_Field == 2 ? TagType.DiscDDEIOInfo : TagType.DiscVarInfo; 
+                        tagTypeInfo = InTouchIOType_Field == Constants.IOTYPEDDE ? TagType.DiscDDEIOInfo : TagType.DiscVarInfo; 
                         break;
 
                     case TagTypeCode.CI_DSC_VAR:
@@ -183,7 +183,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
                     case TagTypeCode.CI_INT_IN:
                     case TagTypeCode.CI_INT_OUT:
                         // I/O Integer - InTouch_InOut = 2 - DDE, 1 = InOut
-                        tagTypeInfo = InTouchIOType_Field == 2 ? TagType.IntgDDEIOInfo : TagType.IntgVarInfo;
+                        tagTypeInfo = InTouchIOType_Field == Constants.IOTYPEDDE ? TagType.IntgDDEIOInfo : TagType.IntgVarInfo;
                         break;
 
                     case TagTypeCode.CI_INT_VAR:
@@ -197,7 +197,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
                     case TagTypeCode.CI_FLT_IN:
                     case TagTypeCode.CI_FLT_OUT:
                         // I/O Real - InTouch_InOut = 2 - DDE, 1 = InOut
-                        tagTypeInfo = InTouchIOType_Field == 2 ? TagType.RealDDEIOInfo : TagType.RealVarInfo;
+                        tagTypeInfo = InTouchIOType_Field == Constants.IOTYPEDDE ? TagType.RealDDEIOInfo : TagType.RealVarInfo;
                         break;
 
                     case TagTypeCode.CI_FLT_VAR:
@@ -211,7 +211,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
                     case TagTypeCode.CI_MSG_IN:
                     case TagTypeCode.CI_MSG_OUT:
                         // I/O Message - InTouch_InOut = 2 - DDE, 1 = InOut
-                        tagTypeInfo = InTouchIOType_Field == 2 ? TagType.StrgDDEIOInfo : TagType.StrgInfo;
+                        tagTypeInfo = InTouchIOType_Field == Constants.IOTYPEDDE ? TagType.StrgDDEIOInfo : TagType.StrgInfo;
                         break;
 
                     case TagTypeCode.CI_MSG_VAR:

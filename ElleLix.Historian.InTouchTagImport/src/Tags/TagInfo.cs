@@ -83,11 +83,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
             // Only the first four bytes are compared against a fixed marker. The field length must
             // be at least four, or the indexing below throws IndexOutOfRangeException.
             Byte[] instance = tagBuffer.Skip(field.StartIndex).Take(field.Length).ToArray();
-            int zero = instance[0];
-            int one = instance[1];
-            int two = instance[2];
-            int three = instance[3];
-            this.UDT = (zero == 0x35) && (one == 0x12) && (two == 0xCD) && (three == 0xAB);
+            this.UDT = (instance[0] == Constants.UDT_35) && (instance[1] == Constants.UDT_12) && (instance[2] == Constants.UDT_CD) && (instance[3] == Constants.UDT_AB);
 
             this.Source = 0;
         }

@@ -315,7 +315,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
                     {
                         ApplicationName = GetColumnValue(columns, IDASXlsColumnType.ApplicationName),
                         ComputerName = GetColumnValue(columns, IDASXlsColumnType.ComputerName, processOptions.NodeName),
-                        ProtocolType = 2
+                        ProtocolType = Constants.PROTOCOLSUITELINK
                     };
                     driverInfo.IOServers.Add(serverInfo);
                 }

@@ -96,7 +96,7 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             processOptions.InTouchFieldMap.Add( "TagIOType", new FieldMap() { Name = "TagIOType", StartIndex = 292, Length = 2, Type = TypeCode.Int16 } );
 
             //Name 129byte char16_t :CTagBase     : Offset 0
-            processOptions.InTouchFieldMap.Add( "Name", new FieldMap { Name = "Name", StartIndex = 0, Length = 129, Type = TypeCode.String } );
+            processOptions.InTouchFieldMap.Add( "Name", new FieldMap { Name = "Name", StartIndex = 0, Length = Constants.TAGNAMELENGTH, Type = TypeCode.String } );
 
             //CardinalValue1 4byte integer :     : Offset 302
             processOptions.InTouchFieldMap.Add( "CardinalValue1", new FieldMap { Name = "CardinalValue1", StartIndex = 302, Length = 4, Type = TypeCode.Int32 } );
@@ -105,7 +105,7 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             processOptions.InTouchFieldMap.Add( "CardinalValue2", new FieldMap { Name = "CardinalValue2", StartIndex = 712, Length = 4, Type = TypeCode.Int32 } );
 
             //Description 161byte char16_t : CTagBase     : Offset 129
-            processOptions.InTouchFieldMap.Add( "Description", new FieldMap { Name = "Description", StartIndex = 129, Length = 161, Type = TypeCode.String } );
+            processOptions.InTouchFieldMap.Add( "Description", new FieldMap { Name = "Description", StartIndex = 129, Length = Constants.TAGDESCRIPTIONLENGTH, Type = TypeCode.String } );
 
             //Group 4byte integer :InTouchTagImport.CSpecific#CTagExt     : Offset 294
             processOptions.InTouchFieldMap.Add( "Group", new FieldMap { Name = "Group", StartIndex = 294, Length = 4, Type = TypeCode.Int32 } );

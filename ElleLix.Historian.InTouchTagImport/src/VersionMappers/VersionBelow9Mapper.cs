@@ -59,12 +59,12 @@ namespace ElleLix.Historian.InTouchTagImport.VersionMappers
             // 90 and 91 are left unmapped.
             processOptions.InTouchFieldMap.Add("TagType", new FieldMap { Name = "TagType", StartIndex = 84, Length = 2, Type = TypeCode.Int16 });
             processOptions.InTouchFieldMap.Add("TagIOType", new FieldMap { Name = "TagIOType", StartIndex = 86, Length = 2, Type = TypeCode.Int16 });
-            processOptions.InTouchFieldMap.Add("Name", new FieldMap { Name = "Name", StartIndex = 0, Length = 33, Type = TypeCode.String });
+            processOptions.InTouchFieldMap.Add("Name", new FieldMap { Name = "Name", StartIndex = 0, Length = Constants.TAGNAMELENGTH_VERSIONBELOW9, Type = TypeCode.String });
             //cardinal value 1 is used for string data length, const data Length, string dde data Length
             processOptions.InTouchFieldMap.Add("CardinalValue1", new FieldMap { Name = "CardinalValue1", StartIndex = 92, Length = 4, Type = TypeCode.Int32 });
             //Cardinal value 2 is used as Alm Override flag and to specify whether a const data is numeric or string
             processOptions.InTouchFieldMap.Add("CardinalValue2", new FieldMap { Name = "CardinalValue2", StartIndex = 328, Length = 4, Type = TypeCode.Int32 });
-            processOptions.InTouchFieldMap.Add("Description", new FieldMap { Name = "Description", StartIndex = 33, Length = 51, Type = TypeCode.String });
+            processOptions.InTouchFieldMap.Add("Description", new FieldMap { Name = "Description", StartIndex = 33, Length = Constants.TAGDESCRIPTIONLENGTH_VERSIONBELOW9, Type = TypeCode.String });
             processOptions.InTouchFieldMap.Add("Group", new FieldMap { Name = "Group", StartIndex = 88, Length = 2, Type = TypeCode.Int16 });
             // Fields from 328 upward sit beyond every type-specific block, the highest of which
             // ends at 300.
