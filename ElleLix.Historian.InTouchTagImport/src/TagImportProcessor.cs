@@ -866,11 +866,11 @@ namespace ElleLix.Historian.InTouchTagImport
                 string publishedFromLocation = string.Empty;
 
                 // PublishedFrom stays empty for application types other than these two.
-                if (this.processOptions.ApplicationType.Equals("InTouch Application"))
+                if (this.processOptions.ApplicationType.Equals(Constants.InTouchMode))
                 {
                     publishedFromLocation = this.processOptions.InTouchApplicationPath;
                 }
-                else if (this.processOptions.ApplicationType.Equals("Excel"))
+                else if (this.processOptions.ApplicationType.Equals(Constants.ImportMode))
                 {
                     publishedFromLocation = this.processOptions.ImportFilePath;
                 }
@@ -953,7 +953,7 @@ namespace ElleLix.Historian.InTouchTagImport
         {
             var configurationReader = new IDASConfigurationReader(this.processOptions);
 
-            var tempFilePath = Path.Combine(this.processOptions.OutputFolder, "FlatXMLFile.xml");
+            var tempFilePath = Path.Combine(this.processOptions.OutputFolder, Constants.FLATFILENAME);
             var tagConfigurationOutputFile = Path.Combine(this.processOptions.OutputFolder, this.processOptions.OutputFileName);
 
             try
@@ -961,7 +961,7 @@ namespace ElleLix.Historian.InTouchTagImport
                 // update Flat XML file with tagExtOffset
                 configurationReader.UpdateFlatXMLFile(tempFilePath);
 
-                using (var xsltReader = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream("ElleLix.Historian.InTouchTagImport.TransformXml.IDASXSLConfiguration.xsl")))
+                using (var xsltReader = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream(Constants.XSLFULLNAME)))
                 {
                     XslCompiledTransform xslTransform = new XslCompiledTransform();
                     xslTransform.Load(xsltReader);

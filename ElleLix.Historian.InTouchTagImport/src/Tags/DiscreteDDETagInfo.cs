@@ -67,7 +67,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
             {
                 this.ConfigurationInfo.TagExtendedProperties.Add(new IDASConfiguration.TagExtendedPropertyInfo()
                 {
-                    Name = "Item",
+                    Name = Constants.ITEMNAMEEXTENDEDPROPERTY,
                     ExtendedPropertyType = TagExtendedPropertyType.String.ToString(),
                     Value = this.ItemName
                 });

@@ -67,7 +67,7 @@ namespace ElleLix.Historian.InTouchTagImport.Tags
             {
                 ConfigurationInfo.TagExtendedProperties.Add(new TagExtendedPropertyInfo
                 {
-                    Name = "Item",
+                    Name = Constants.ITEMNAMEEXTENDEDPROPERTY,
                     ExtendedPropertyType = TagExtendedPropertyType.String.ToString(),
                     Value = ItemName
                 });

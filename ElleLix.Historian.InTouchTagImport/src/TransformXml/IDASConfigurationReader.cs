@@ -251,7 +251,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
             {
                 // When no computer name is given, "localhost" is used, so the server resolves to
                 // the local machine.
-                AddChildNode("computerName", "localhost", xmlNode, xmlDocument);
+                AddChildNode("computerName", Constants.LOCALHOST, xmlNode, xmlDocument);
             }
 
             if (SelectChildNode("altComputerName", xmlNode, xmlNamespaceManager) == null)
