@@ -79,7 +79,7 @@ namespace ElleLix.Historian.InTouchTagImport
             // as a bad path or denied access, still reach the caller.
             try
             {
-                string appLockFilePath = Path.Combine(path, AppLockEditFileName) as string;
+                string appLockFilePath = Path.Combine(path, AppLockEditFileName);
                 // The lock file is checked first. When it exists, the tag file is never opened and
                 // the result is false even if it could be read.
                 if (checkAppLock &&

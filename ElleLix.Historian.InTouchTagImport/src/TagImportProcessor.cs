@@ -882,7 +882,7 @@ namespace ElleLix.Historian.InTouchTagImport
                         Environment.Is64BitOperatingSystem ? @"..\" + Resources.IDASExeLiteral : Resources.IDASExeLiteral),
                     Arguments = "-uef \"" + customConfigurationFileName + "\"",
                     RestartCriteria = new RestartCriteria(),
-                    PipeName = (customConfigurationFileName),
+                    PipeName = customConfigurationFileName,
                     ApplicationType = this.processOptions.ApplicationType,
                     PublishedFrom = publishedFromLocation
                 };
@@ -910,7 +910,7 @@ namespace ElleLix.Historian.InTouchTagImport
                         Environment.Is64BitOperatingSystem ? @"..\aahAlarmPublisher.exe" : "aahAlarmPublisher.exe"),
                     Arguments = "-uef \"" + customConfigurationFileName + "\"",
                     RestartCriteria = new RestartCriteria(),
-                    PipeName = (customConfigurationFileName),
+                    PipeName = customConfigurationFileName,
                     InstanceId = 0,
                     ApplicationType = this.processOptions.ApplicationType,
                     PublishedFrom = this.processOptions.InTouchApplicationPath

@@ -18,7 +18,7 @@ namespace ElleLix.Historian.InTouchTagImport
         {
             // Compare with a relative tolerance, so that we scale
             // things appropriately.
-            double smallValue = Math.Abs(lhs * (double)0.00001);
+            double smallValue = Math.Abs(lhs * 0.00001);
             // The tolerance is relative to lhs only, 0.001 percent of its magnitude. For lhs
             // 100000 it is 1, so 100000.8 counts as equal. For lhs 0 the tolerance is 0, so only
             // an exact 0 matches, and swapping the arguments can change the result.

@@ -313,7 +313,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
             {
                 // canDataLateMsg is a new field in Tag type of XML. This field will let the user know about the option he had
                 // with the intouch tag (Can data be late). This property needs to disabled because late data will not be historized
-                int canDataLateMessage = (int)(new int());
+                int canDataLateMessage = new int();
                 // With no serverTimeStamp element present, the value written is 0.
                 AddChildNode("serverTimeStamp", canDataLateMessage.ToString(CultureInfo.CurrentCulture), xmlNode, xmlDocument);
             }
@@ -424,7 +424,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXml
             {
                 // This default applies only when the element is absent. UpdateDeadbandType may
                 // still reset it to 0.
-                AddChildNode("timeDeadbandMSecs", 0f.ToString(CultureInfo.CurrentCulture).ToString(), xmlNode, xmlDocument);
+                AddChildNode("timeDeadbandMSecs", 0f.ToString(CultureInfo.CurrentCulture), xmlNode, xmlDocument);
             }
 
             if (SelectChildNode("valueDeadband", xmlNode, xmlNamespaceManager) == null)
