@@ -44,7 +44,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
         /// <summary>
         /// Opens the workbook (.xlsx, or the binary .xls format otherwise) and gives its first sheet.
         /// </summary>
-        private static ISheet GetFileStream(string spreadSheetPath)
+        private static ISheet GetFirstSheet(string spreadSheetPath)
         {
             using (var stream = File.OpenRead(spreadSheetPath))
             {

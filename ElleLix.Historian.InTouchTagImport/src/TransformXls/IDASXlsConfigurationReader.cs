@@ -1140,7 +1140,7 @@ namespace ElleLix.Historian.InTouchTagImport.TransformXls
             header = new Dictionary<int, string>();
             spreadsheet = new Dictionary<int, Dictionary<int, string>>();
             var formatter = new HSSFDataFormatter(CultureInfo.CurrentCulture);
-            var workSheet = GetFileStream(spreadSheetPath);
+            var workSheet = GetFirstSheet(spreadSheetPath);
             firstRow = workSheet.FirstRowNum;
             lastRow = workSheet.LastRowNum;
 
