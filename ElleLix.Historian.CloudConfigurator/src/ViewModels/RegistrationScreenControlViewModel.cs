@@ -172,7 +172,7 @@ namespace ElleLix.Historian.CloudConfigurator.ViewModels
                     {
                         if ((Application.Current.Properties["InTouchAppPath"] != null) && (!string.IsNullOrEmpty(Application.Current.Properties["InTouchAppPath"].ToString())))
                         {
-                            arguments += string.Format(CultureInfo.CurrentCulture, " -P \"{0}\"", (string)Application.Current.Properties["InTouchAppPath"]);
+                            arguments += string.Format(CultureInfo.CurrentCulture, " -P \"{0}\"", Application.Current.Properties["InTouchAppPath"]);
                         }
 
                         // The cast assumes the property holds a bool; any other value throws and
