@@ -11,7 +11,7 @@ namespace Tests
     using Xunit;
 
     /// <summary>
-    /// Part 001's jobs that run without WPF: the prerequisites plug-in (part 005) loaded and asked as the
+    /// The configurator's jobs that run without WPF: the prerequisites plug-in (InTouchPublisherPrerequisites) loaded and asked as the
     /// configurator does, the access check, the page scraping. The plug-in and the settings are per
     /// application domain, so each case runs in a new domain with its own configuration file.
     /// </summary>
@@ -198,7 +198,7 @@ namespace Tests
             }
         }
 
-        /// <summary>Calls part 001's services inside a domain of their own, as the configurator does.</summary>
+        /// <summary>Calls the configurator's services inside a domain of their own, as the configurator does.</summary>
         public class Runner : MarshalByRefObject
         {
             /// <summary>Loaded, load error title, prerequisites met, prerequisite error title.</summary>
