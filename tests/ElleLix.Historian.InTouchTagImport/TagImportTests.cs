@@ -21,7 +21,7 @@ namespace Tests
     using NPOI.XSSF.UserModel;
     using Xunit;
 
-    /// <summary>Part 003: the tag import program, its modes and the rules they rest on.</summary>
+    /// <summary>The tag import program, its modes and the rules they rest on.</summary>
     public class TagImportTests : IDisposable
     {
         private const string Exe = "ElleLix.Historian.InTouchTagImport.exe";
@@ -143,7 +143,7 @@ namespace Tests
         [Fact]
         public void AlarmsAddTheAlarmPublisherAndItsConfiguration()
         {
-            // The publisher's own form (part 001): quiet, details, application path and alarm query.
+            // The publisher's own form (the configurator's): quiet, details, application path and alarm query.
             var app = this.MakeApplication("app");
             var args = $"-q -d Server=here -P \"{app}\" -O \"{this.folder}/out/x.xml\"";
             var alarmFile = Path.Combine(SharedConfigurations, $"alarmcfg_{UserId}.xml");
