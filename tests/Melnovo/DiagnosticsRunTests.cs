@@ -32,7 +32,7 @@ namespace Tests
                 .Where(d => !Directory.Exists(d)).ToList();
             var dmzFile = Path.Combine(dmzFolder, "Config.json");
             var oldDmz = File.Exists(dmzFile) ? File.ReadAllText(dmzFile) : null;
-            var idasFile = Path.Combine(idasFolder, "tests-part010-" + Guid.NewGuid().ToString("N") + ".xml");
+            var idasFile = Path.Combine(idasFolder, "tests-melnovo-" + Guid.NewGuid().ToString("N") + ".xml");
             var oldLogs = Directory.Exists(logFolder) ? Directory.GetFiles(logFolder) : new string[0];
 
             var historian = Directory.CreateDirectory(Path.Combine(folder, "Historian")).FullName + "/";
